@@ -1,0 +1,25 @@
+using Android.App;
+using Android.OS;
+using Android.Views;
+using Android.Content;
+using Refractored.FloatingActionButton;
+using Newtonsoft.Json;
+using Android.Widget;
+using Android.Graphics;
+using Android.Preferences;
+namespace MivaTec
+{
+	public class RestaurationFragment : ContentTemplate
+	{
+
+			protected override void LoadCategoryId ()
+			{
+
+				categoryId = 2;
+
+			}
+
+
+
+	}
+}
