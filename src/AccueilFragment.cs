@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Views;
 using System.Collections.Generic;
 using Android.Content;
-using Refractored.FloatingActionButton;
 using Newtonsoft.Json;
 using Android.Widget;
 using Android.Graphics;

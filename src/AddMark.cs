@@ -32,7 +32,7 @@ namespace MivaTec
 			base.OnCreate (bundle);
 			SetContentView (Resource.Layout.AddMark);
 
-			progressDialog = new TGProgressDialog(this,"Enregistrement...");
+			progressDialog = TGProgressDialog.ctor(this,"Enregistrement...");
 
 			Intent myIntent = Intent;
 

@@ -1,14 +1,12 @@
 using System;
 using System.Threading;
 using System.Net.Http;
-using System.Runtime.Serialization.Json;
 
 using Android.Net;
 using Android.Telephony;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.InputMethodServices;
 
 namespace MivaTec
 {

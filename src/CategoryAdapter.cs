@@ -4,7 +4,6 @@ using Android.Widget;
 using Android.Views;
 using Android.App;
 using Android.Content;
-using MivaTec.Library.Ressources_Bdd;
 
 namespace MivaTec
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Security.Cryptography.X509Certificates;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -7,7 +6,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Xamarin.Auth;
 using Newtonsoft.Json;
 
 namespace MivaTec
@@ -35,8 +33,8 @@ namespace MivaTec
 		{
 			base.OnCreate(bundle);
 
-			progressDialogConnect = new TGProgressDialog(this,"Connexion...");
-			progressDialogCreate = new TGProgressDialog(this,"Création...");
+			progressDialogConnect = TGProgressDialog.ctor(this,"Connexion...");
+			progressDialogCreate = TGProgressDialog.ctor(this,"Création...");
 			context=this;
 
 			SetContentView (Resource.Layout.Account);

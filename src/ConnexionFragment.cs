@@ -61,7 +61,7 @@ namespace MivaTec
 			mainActivity = (MainActivity)Activity;
 			context = Activity;
 
-			progressDialog = new TGProgressDialog(context,"Connexion...");
+			progressDialog = TGProgressDialog.ctor(context,"Connexion...");
 
 		}
 	

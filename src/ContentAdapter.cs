@@ -4,8 +4,6 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 
-using MivaTec.Library;
-using MivaTec.Library.Ressources_Bdd;
 
 namespace MivaTec
 {

@@ -14,7 +14,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Square.Picasso;
 using Android.Graphics;
-using System.Drawing;
 using Android.Graphics.Drawables;
 
 namespace MivaTec

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Media;
 using Newtonsoft.Json;
 using Android.Gms.Maps.Model;
 

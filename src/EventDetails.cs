@@ -11,7 +11,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
-using MivaTec.Common;
 using Android.Provider;
 using Android.Database;
 using Android.Content.PM;
@@ -45,7 +44,7 @@ namespace MivaTec
         {
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.EventDetails);
-            progressDialog = new TGProgressDialog(this, "Chargement...");
+            progressDialog = TGProgressDialog.ctor(this, "Chargement...");
             var myIntent = Intent;
             LoadComponents();
 

@@ -14,7 +14,6 @@ using Koush;
 
 using Newtonsoft.Json;
 
-using Refractored.FloatingActionButton;
 
 using Android.Support.V4.Widget;
 

@@ -1,8 +1,6 @@
 using System;
 using Android.OS;
 using Android.Views;
-using MivaTec.Library;
-using MivaTec.Library.Ressources_Bdd;
 using System.Linq;
 using System.Collections.Generic;
 using Android.App;

@@ -10,7 +10,6 @@ using Android.Views.InputMethods;
 using Newtonsoft.Json;
 using Org.Json;
 using System;
-using Xamarin.Facebook.Login.Widget;
 using Android.Net;
 using System.Net.Http;
 using System.Text;

@@ -6,9 +6,6 @@ using Android.Widget;
 using Android.App;
 using Android.Content;
 using System.Collections.Generic;
-using MivaTec.Library;
-using MivaTec.Library.Ressources_Bdd;
-using Android.Gms.Ads;
 using Newtonsoft.Json;
 using Android.Support.V4.Widget;
 

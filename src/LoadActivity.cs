@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.Locations;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
@@ -17,7 +16,6 @@ using Uri = Android.Net.Uri;
 using Android.Text;
 using Android.Graphics.Drawables;
 using Exception = System.Exception;
-using Java.Util;
 using Math = System.Math;
 using Xamarin;
 using Android.Gms.Common;
@@ -25,6 +23,7 @@ using Android.Telephony;
 using Newtonsoft.Json;
 using Android.Net;
 using System.Diagnostics;
+using Activity = Android.App.Activity;
 
 namespace MivaTec
 {
@@ -215,7 +214,7 @@ namespace MivaTec
         void SetListsLength()
         {
             TelephonyManager telephonyManager = TelephonyManager.FromContext(this);
-            int connectionType = AppParams.NETWORK_TYPE;
+            int connectionType = (int)AppParams.NETWORK_TYPE;
             AppParams.TAILLE_LISTE = Utils.ListLengthIsConnectionFast(AppParams.CONNECTIVITY_TYPE, AppParams.NETWORK_TYPE);
         }
 

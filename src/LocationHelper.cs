@@ -3,7 +3,6 @@ namespace MivaTec
 	using System;
 
 	using Android.Content;
-	using Android.Locations;
 	using Android.OS;
 	using Geolocator.Plugin;
     using Geolocator.Plugin.Abstractions;

@@ -2,7 +2,6 @@ using Android.App;
 using Android.OS;
 using Android.Views;
 using Android.Content;
-using Refractored.FloatingActionButton;
 using Newtonsoft.Json;
 using Android.Widget;
 using Android.Graphics;

@@ -10,7 +10,6 @@ using Newtonsoft.Json.Linq;
 using Android.Support.V4.Widget;
 using System.Linq;
 using Android.Content.PM;
-using Facebook.Login;
 using global::Android.Graphics.Drawables;
 using global::Android.Graphics;
 using Android.Net;

@@ -10,7 +10,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
-using SquareIO.UrlImageViewHelper;
 using Geolocator.Plugin.Abstractions;
 
 namespace MivaTec

@@ -14,7 +14,6 @@ using Koush;
 
 using Newtonsoft.Json;
 
-using Refractored.FloatingActionButton;
 
 namespace MivaTec
 {

@@ -5,8 +5,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
-using MivaTec.Entities;
-using Mellevan.ProgressDialogs;
 
 namespace MivaTec
 {
@@ -42,7 +40,7 @@ namespace MivaTec
         {
             base.OnCreate(savedInstanceState);
             context = this.Activity;
-            progressDialog = new TGProgressDialog(
+            progressDialog = TGProgressDialog.ctor(
                 context,
                 "Chargement..."
             );

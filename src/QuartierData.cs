@@ -3,8 +3,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 
 namespace MivaTec
 {

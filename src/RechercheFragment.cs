@@ -9,9 +9,6 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Newtonsoft.Json;
-using MivaTec.Controls;
-using MivaTec.Entities;
-using Mellevan.ProgressDialogs;
 
 namespace MivaTec
 {
@@ -48,7 +45,7 @@ namespace MivaTec
 			try {
 				base.OnCreate (savedInstanceState);
                 context = this.Activity;
-                progressDialog = new TGProgressDialog(
+                progressDialog = TGProgressDialog.ctor(
                     context,
                     "Recherche..."
                 );

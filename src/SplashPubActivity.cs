@@ -10,7 +10,6 @@ using Square.Picasso;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using System.Threading.Tasks;
-using Android.Graphics.Drawables.Shapes;
 using Newtonsoft.Json;
 using System.Threading;
 

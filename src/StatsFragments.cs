@@ -9,8 +9,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using MivaTec.Library;
-using MivaTec.Library.Ressources_Bdd;
 using MivaTec;
 
 namespace MivaTec
@@ -51,7 +49,7 @@ namespace MivaTec
 			base.OnCreate (savedInstanceState);
 
 			context = Activity;
-			progressDialog = new TGProgressDialog (context, "Chargement...");
+			progressDialog = TGProgressDialog.ctor (context, "Chargement...");
 		}
 
 		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

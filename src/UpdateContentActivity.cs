@@ -13,11 +13,11 @@ using Android.Util;
 
 using Android.Provider;
 using System.Linq;
-using Android.Graphics.Drawables.Shapes;
 
 using System.IO;
 using Java.IO;
 using Newtonsoft.Json;
+using App = MivaTec.AjoutFragment.App;
 
 namespace MivaTec
 {
@@ -95,9 +95,9 @@ namespace MivaTec
 		{
 			base.OnCreate (savedInstanceState);
 
-			progressDialog = new TGProgressDialog (this, "Envoi...");
+			progressDialog = TGProgressDialog.ctor (this, "Envoi...");
 			Intent intent = this.Intent;
-			if (intent.GetStringExtra ("origin") == "photo") {
+			if (intent.GetStringExtra ("orign") == "photo") {
 				this.isPhoto = true;
 			}
 			string contenuJson = intent.GetStringExtra ("contenu");

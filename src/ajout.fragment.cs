@@ -13,8 +13,6 @@ using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
 using Java.IO;
-using Android;
-using Android.Media;
 using Android.Support.V13.App;
 using Android.Net;
 
