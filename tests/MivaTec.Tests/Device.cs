@@ -16,7 +16,8 @@ namespace MivaTec.Tests
 
 		public ServerFixture ()
 		{
-			server = server ?? ApiServer.Server.Start (18431, Path.Combine (AppContext.BaseDirectory, "apiserver.pem"));
+			// The port is the one of the proxy that test.runsettings gives the test process.
+			server = server ?? ApiServer.Server.Start (new Uri (Environment.GetEnvironmentVariable ("http_proxy")).Port, Path.Combine (AppContext.BaseDirectory, "apiserver.pem"));
 			server.Reset ();
 		}
 
