@@ -98,16 +98,12 @@ namespace StandIn
 			}
 		}
 
-		/// <summary>Visible views, top dialog first, then the activity.</summary>
+		/// <summary>The views the user can reach: the top dialog's (dialogs are modal), else the activity's.</summary>
 		IEnumerable<View> Visible ()
 		{
 			var top = stack.LastOrDefault ();
-			var roots = Dialogs (top).Reverse ().Select (d => d.Content).ToList ();
-			if (top != null)
-				roots.Add (top.Content);
-			foreach (var r in roots)
-				foreach (var v in Walk (r))
-					yield return v;
+			var root = Dialogs (top).LastOrDefault ()?.Content ?? top?.Content;
+			return root == null ? Enumerable.Empty<View> () : Walk (root);
 		}
 
 		static IEnumerable<View> Walk (View v)

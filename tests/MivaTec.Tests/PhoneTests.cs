@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace MivaTec.Tests
+{
+	/// <summary>The jobs that run without the web API, on the phone as a user runs them.</summary>
+	public class PhoneTests
+	{
+		/// <summary>MainActivity started by an explicit intent, as `am start` does, the phone offline.</summary>
+		static Device MainOffline ()
+		{
+			var d = new Device ();
+			d.Phone.Online = false;
+			d.Phone.Launch (new Intent (d.Phone.AppContext, typeof (MainActivity)));
+			d.Expect ("Accueil");
+			Dismiss (d);
+			return d;
+		}
+
+		/// <summary>Opens a drawer row; the dialogs that say the phone is offline are closed before and after.</summary>
+		static string Open (Device d, int row, string title)
+		{
+			Dismiss (d);
+			d.Run ("tap menuButton", "item left_drawer " + row);
+			d.Expect ("textview_title \"" + title + "\"");
+			return Dismiss (d);
+		}
+
+		static string Dismiss (Device d)
+		{
+			string screen;
+			while ((screen = d.Run ("wait 500", "screen")).Contains ("dialog:"))
+				d.Run ("back");
+			return screen;
+		}
+
+		[Fact]
+		public void StartedOfflineTheLoaderSaysSo ()
+		{
+			using (var d = new Device ()) {
+				d.Phone.Online = false;
+				d.Phone.Launch ();
+				var screen = d.Expect ("Oups, plus de connexion internet ?");
+				Assert.StartsWith ("LoadActivity", screen);
+			}
+		}
+
+		[Fact]
+		public void DrawerOpensEachScreenAndBackReturnsThroughThemToTheRatingPrompt ()
+		{
+			using (var d = MainOffline ()) {
+				var screen = Open (d, 9, "Evènements");
+				Assert.DoesNotContain ("#menuSearchBtn", screen);
+				screen = Open (d, 2, "Beauté & Bien-être");
+				Assert.Contains ("#menuOtherButton", screen);
+				Assert.Contains ("#menuSearchBtn", screen);
+				screen = Open (d, 13, "Paramètres");
+				Assert.Contains ("#radioSortLocation", screen);
+				Open (d, 12, "Récemment Consultés");
+				d.Run ("back");
+				d.Expect ("textview_title \"Paramètres\"");
+				d.Run ("back");
+				d.Expect ("textview_title \"Beauté & Bien-être\"");
+				Dismiss (d);
+				d.Run ("back");
+				d.Expect ("textview_title \"Evènements\"");
+				Dismiss (d);
+				d.Run ("back");
+				d.Expect ("textview_title \"Accueil\"");
+				Dismiss (d);
+				d.Run ("back");
+				screen = d.Expect ("#later");
+				d.Run ("tap later");
+				Assert.Contains ("(app closed)", d.Phone.Screen ());
+				Assert.Equal ("later", Utils.GetSetting ("rateAppNew"));
+			}
+		}
+
+		[Fact]
+		public void RatingPromptIsNotShownAgainWithinThreeDaysOfLater ()
+		{
+			using (var d = MainOffline ()) {
+				Utils.SaveSetting ("rateAppNew", "later");
+				Utils.SaveSetting ("rateLastSeenNew", DateTime.Now.AddDays (-2).ToString (new System.Globalization.CultureInfo ("fr-FR")));
+				Dismiss (d);
+				d.Run ("back");
+				Assert.Contains ("(app closed)", d.Phone.Screen ());
+			}
+		}
+
+		[Fact]
+		public void SettingsAreSavedAndShownAgain ()
+		{
+			using (var d = MainOffline ()) {
+				Open (d, 13, "Paramètres");
+				d.Run ("check radioSortName", "check radioTipsNo", "check radioNotifsNo");
+				var saved = JsonConvert.DeserializeObject<Dictionary<string, string>> (Utils.GetSetting ("params"));
+				Assert.Equal ("title", saved ["contentsSorting"]);
+				Assert.Equal ("false", saved ["isTips"]);
+				Assert.Equal ("false", saved ["isNotif"]);
+				Open (d, 12, "Récemment Consultés");
+				var screen = Open (d, 13, "Paramètres");
+				Assert.Contains ("RadioButton #radioSortName \"Par nom\" (checked)", screen);
+				Assert.Contains ("RadioButton #radioTipsNo \"Non\" (checked)", screen);
+				Assert.Contains ("RadioButton #radioSortLocation \"Par proximité\"\n", screen);
+			}
+		}
+
+		[Fact]
+		public void SignInFormRefusesWhatItMust ()
+		{
+			using (var d = MainOffline ()) {
+				Open (d, 1, "Connexion");
+				d.Run ("tap login_view_login_button");
+				d.Expect ("Les 2 champs sont obligatoires");
+				d.Run ("back", "tap login_view_active_creation", "tap login_view_creation_button");
+				d.Expect ("Tous les champs sont obligatoires");
+				d.Run ("back", "type login_view_new_login ama2", "type login_view_new_mail ama.mail.example", "type login_view_new_pwd 12345678", "type login_view_new_pwd2 12345678", "tap login_view_creation_button");
+				d.Expect ("Ce n'est pas une adresse email valide");
+				d.Run ("back", "type login_view_new_mail ama2@mail.example", "type login_view_new_pwd 1234567", "type login_view_new_pwd2 1234567", "tap login_view_creation_button");
+				d.Expect ("Le mot de passe soit comprendre au moins 8 cacractères");
+				d.Run ("back", "type login_view_new_pwd 12345678", "type login_view_new_pwd2 12345679", "tap login_view_creation_button");
+				d.Expect ("Les 2 mots de passe ne correspondent pas");
+			}
+		}
+
+		[Fact]
+		public void AddingWhileSignedOutAsksToSignIn ()
+		{
+			using (var d = MainOffline ()) {
+				d.Run ("tap menuAddButton");
+				var screen = d.Expect ("FirstActivity");
+				Assert.Contains ("toast: \"Tu dois être connecté pour proposer un établissement\"", screen);
+			}
+		}
+
+		[Fact]
+		public void OutsideLinksOpenTheBrowserOrMail ()
+		{
+			using (var d = MainOffline ()) {
+				d.Run ("tap menuButton", "item left_drawer 15");
+				Assert.Contains ("outside the app: chooser \"Open with\": android.intent.action.VIEW http://citydirectory.example/conditions-utilisation", d.Phone.Screen ());
+				d.Run ("tap menuButton", "item left_drawer 16");
+				Assert.Contains ("android.intent.action.SEND type=message/rfc822 EMAIL=contact@citydirectory.example", d.Phone.Screen ());
+				d.Run ("tap menuButton", "item left_drawer 17");
+				Assert.Contains ("outside the app: android.intent.action.VIEW https://play.google.com/store/apps/details?id=com.mivatec.app", d.Phone.Screen ());
+			}
+		}
+	}
+}
