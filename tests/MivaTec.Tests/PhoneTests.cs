@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Newtonsoft.Json;
 using Xunit;
@@ -48,31 +49,35 @@ namespace MivaTec.Tests
 			}
 		}
 
+		/// <summary>Drawer row, title, and the toolbar buttons the screen shows (other, search, add, logout).</summary>
+		static readonly (int row, string title, string buttons) [] screens = {
+			(9, "Evènements", ""), (2, "Beauté & Bien-être", "OSA"), (3, "Restauration", "OSA"), (4, "Shopping", "OSA"),
+			(5, "Séjour", "OSA"), (6, "Services Pro", "OSA"), (7, "Sorties & Loisirs", "OSA"), (8, "Recherche", ""),
+			(11, "Favoris", "SA"), (12, "Récemment Consultés", "SA"), (13, "Paramètres", "A"), (1, "Connexion", "SA")
+		};
+
+		static void AssertButtons (string screen, string buttons)
+		{
+			Assert.Equal (buttons.Contains ('O'), screen.Contains ("#menuOtherButton"));
+			Assert.Equal (buttons.Contains ('S'), screen.Contains ("#menuSearchBtn"));
+			Assert.Equal (buttons.Contains ('A'), screen.Contains ("#menuAddButton"));
+			Assert.False (screen.Contains ("#menuLogoutButton"));
+		}
+
 		[Fact]
 		public void DrawerOpensEachScreenAndBackReturnsThroughThemToTheRatingPrompt ()
 		{
 			using (var d = MainOffline ()) {
-				var screen = Open (d, 9, "Evènements");
-				Assert.DoesNotContain ("#menuSearchBtn", screen);
-				screen = Open (d, 2, "Beauté & Bien-être");
-				Assert.Contains ("#menuOtherButton", screen);
-				Assert.Contains ("#menuSearchBtn", screen);
-				screen = Open (d, 13, "Paramètres");
-				Assert.Contains ("#radioSortLocation", screen);
-				Open (d, 12, "Récemment Consultés");
+				foreach (var s in screens)
+					AssertButtons (Open (d, s.row, s.title), s.buttons);
+				foreach (var s in screens.Reverse ().Skip (1).Append ((row: 0, title: "Accueil", buttons: "SA"))) {
+					Dismiss (d);
+					d.Run ("back");
+					d.Expect ("textview_title \"" + s.title + "\"");
+					AssertButtons (Dismiss (d), s.buttons);
+				}
 				d.Run ("back");
-				d.Expect ("textview_title \"Paramètres\"");
-				d.Run ("back");
-				d.Expect ("textview_title \"Beauté & Bien-être\"");
-				Dismiss (d);
-				d.Run ("back");
-				d.Expect ("textview_title \"Evènements\"");
-				Dismiss (d);
-				d.Run ("back");
-				d.Expect ("textview_title \"Accueil\"");
-				Dismiss (d);
-				d.Run ("back");
-				screen = d.Expect ("#later");
+				d.Expect ("#later");
 				d.Run ("tap later");
 				Assert.Contains ("(app closed)", d.Phone.Screen ());
 				Assert.Equal ("later", Utils.GetSetting ("rateAppNew"));
