@@ -121,7 +121,7 @@ namespace MivaTec
 
 				progressDialog = ProgressDialog.Show (this,"","Chargement...",false);
 
-				notes = await ContentControl.GetMarksFromContent (contenu.Id,offset);
+				notes.AddRange (await ContentControl.GetMarksFromContent (contenu.Id,offset));
 				progressDialog.Dismiss ();
 				FillMarks (notes);
 
