@@ -19,6 +19,7 @@ namespace Android.Widget
 	{
 		public TextView (Context context) : base (context) { }
 		string text = "";
+		/// <summary>Never null, as on Android: an empty view gives "".</summary>
 		public virtual string Text { get { return text; } set { text = value ?? ""; } }
 		public string Hint { get; set; }
 		public Color? TextColor { get; private set; }

@@ -8,7 +8,8 @@ using Xunit;
 
 namespace MivaTec.Tests
 {
-	/// <summary>Starts the web API stand-in once for the tests, on the port test.runsettings names.</summary>
+	/// <summary>Starts the web API stand-in once for the tests, on the port test.runsettings names.
+	/// xunit makes it once for the collection: a test class resets the server's data in its constructor.</summary>
 	public sealed class ServerFixture : IDisposable
 	{
 		static ApiServer.Server server;
@@ -18,7 +19,6 @@ namespace MivaTec.Tests
 		{
 			// The port is the one of the proxy that test.runsettings gives the test process.
 			server = server ?? ApiServer.Server.Start (new Uri (Environment.GetEnvironmentVariable ("http_proxy")).Port, Path.Combine (AppContext.BaseDirectory, "apiserver.pem"));
-			server.Reset ();
 		}
 
 		public void Dispose () { }

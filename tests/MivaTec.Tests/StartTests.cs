@@ -10,7 +10,11 @@ namespace MivaTec.Tests
 	public class StartTests
 	{
 		readonly ServerFixture fixture;
-		public StartTests (ServerFixture f) { fixture = f; }
+		public StartTests (ServerFixture f)
+		{
+			fixture = f;
+			f.Server.Reset ();
+		}
 
 		[Fact]
 		public void StartCachesTheListsShowsThePubThenTheHomeTabs ()
