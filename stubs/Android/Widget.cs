@@ -18,7 +18,9 @@ namespace Android.Widget
 	public class TextView : View
 	{
 		public TextView (Context context) : base (context) { }
-		public virtual string Text { get; set; }
+		string text = string.Empty;
+		/// <summary>Never null, as on Android: an empty view gives "".</summary>
+		public virtual string Text { get { return text; } set { text = value ?? string.Empty; } }
 		public string Hint { get; set; }
 		public Color? TextColor { get; private set; }
 		public float TextSize { get; set; }
