@@ -218,9 +218,9 @@ namespace MivaTec.Tests
 				OpenForm (d);
 				d.Run ("tap button_gps");
 				Assert.Contains ("MapView #map centre 6.1391,1.2205", d.Expect ("OSMLocationChooser"));
-				d.Run ("tap osm_activity_save_location");
+				d.Run ("back", "tap osm_activity_save_location");
 				d.Expect ("Tu n'as pas indiqué de localisation");
-				d.Run ("back", "maptap 6.1701 1.2155", "tap osm_activity_save_location");
+				d.Run ("maptap 6.1701 1.2155", "tap osm_activity_save_location");
 				d.Expect ("#add_gps (localisation enregistrée)");
 				d.Run ("tap button_gps");
 				Assert.Contains ("centre 6.1701,1.2155", d.Expect ("OSMLocationChooser"));

@@ -123,7 +123,7 @@ namespace StandIn
 				return Visible ().FirstOrDefault (v => v is TextView t && t.Text == text) ?? throw new ArgumentException ("Nothing on screen shows \"" + text + "\"");
 			}
 			int id = R.Id ("Id", spec);
-			return Visible ().FirstOrDefault (v => v.Id == id) ?? throw new ArgumentException ("No visible view #" + spec);
+			return Visible ().FirstOrDefault (v => v.Id == id) ?? throw new ArgumentException ("No visible view #" + spec + " on this screen:\n" + Render (false));
 		}
 
 		void Tap (View v)

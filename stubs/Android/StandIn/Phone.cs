@@ -39,7 +39,18 @@ namespace StandIn
 		public readonly int VersionCode;
 		public readonly Context AppContext = new Application ();
 		public readonly ContentResolver Resolver = new ContentResolver ();
-		public bool Online = true;
+		bool online = true;
+		System.Net.IWebProxy proxy;
+
+		/// <summary>Offline, the connectivity service says so and the app's web requests fail at once, as in airplane mode.</summary>
+		public bool Online {
+			get { return online; }
+			set {
+				proxy = proxy ?? System.Net.Http.HttpClient.DefaultProxy;
+				System.Net.Http.HttpClient.DefaultProxy = value ? proxy : new System.Net.WebProxy ("http://127.0.0.1:9");
+				online = value;
+			}
+		}
 
 		readonly List<Activity> stack = new List<Activity> ();
 		readonly List<Dialog> dialogs = new List<Dialog> ();
@@ -73,6 +84,7 @@ namespace StandIn
 
 		public void Dispose ()
 		{
+			Online = true;
 			Ui.Stop ();
 			if (current == this)
 				current = null;
