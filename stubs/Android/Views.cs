@@ -84,7 +84,7 @@ namespace Android.Views
 		/// <summary>How the phone's screen shows this view, after its type and id.</summary>
 		public virtual string StandInText ()
 		{
-			return Background is ColorDrawable c ? "{bg " + c.Color + "}" : null;
+			return Background is ColorDrawable c ? "{bg " + c.Color + "}" : Background is BitmapDrawable b ? "{bg " + b + (b.Alpha != 255 ? " alpha " + b.Alpha : "") + "}" : null;
 		}
 
 		/// <summary>Whether the screen shows this view's children (a ViewPager shows its current page only).</summary>
