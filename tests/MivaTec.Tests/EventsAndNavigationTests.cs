@@ -125,8 +125,9 @@ namespace MivaTec.Tests
 		}
 
 		[Fact]
-		public void LongEventFromANotificationShowsBothDatesAndNoPhone ()
+		public void LongEventFromANotificationShowsBothDatesWithoutPhoneOrMap ()
 		{
+			data.Events [1].Gps = null;
 			using (var d = Home ()) {
 				var push = new Bundle ();
 				push.PutString ("type", "EVENT_DETAILS");
@@ -137,7 +138,9 @@ namespace MivaTec.Tests
 				Assert.Contains ("#startDate \"Du Dimanche 20 décembre 2026 à 09:00 au jeudi 24 décembre 2026 à 20:00\"", s);
 				Assert.Contains ("#telTxt \"Appeler\" {#888888}", s);
 				Assert.DoesNotContain ("#tel ", s);
-				Assert.Contains ("markers: \"Marché de Noël de Lomé\"", d.Run ("tap imageMap", "screen"));
+				Assert.Contains ("#carteTxt \"Carte\" {#888888}", s);
+				Assert.Contains ("#adresse \"Place de l'Indépendance\"", s);
+				Assert.StartsWith ("EventDetails", d.Run ("tap imageMap", "screen"));
 			}
 		}
 
