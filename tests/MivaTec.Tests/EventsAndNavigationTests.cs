@@ -214,15 +214,17 @@ namespace MivaTec.Tests
 			push.PutString ("id", "3");
 			using (var d = Home ()) {
 				d.Phone.Push (push);
-				Assert.Contains ("notification 1: \"MivaTec\" \"Découvre le Maquis Le Baobab\"", d.Run ("screen"));
-				d.Run ("tap menuButton", "item left_drawer 13", "check radioSortRate", "check radioTipsNo", "check radioNotifsNo");
+				var s = d.Run ("tap menuButton", "item left_drawer 4", "tab 0", "wait 1000", "item listview 0", "screen");
+				Assert.Contains ("notification 1: \"MivaTec\" \"Découvre le Maquis Le Baobab\"", s);
+				Assert.Contains ("#editMessageText \"Tu peux gagner des points", s);
+				d.Run ("back", "tap menuButton", "item left_drawer 13", "check radioSortRate", "check radioTipsNo", "check radioNotifsNo");
 				d.Phone.Push (push);
-				Assert.DoesNotContain ("notification 2", d.Run ("screen"));
 
-				var s = d.Run ("tap menuButton", "item left_drawer 3", "tab 2", "wait 1000", "screen");
+				s = d.Run ("tap menuButton", "item left_drawer 3", "tab 2", "wait 1000", "screen");
 				Assert.Equal ("TextView #cont_titre \"Chez Tante Ablavi\"|TextView #cont_titre \"Le Patio\"|TextView #cont_titre \"Burger Palace\"", Rows (s, "cont_titre"));
-				s = d.Run ("tab 0", "wait 1000", "item listview 0", "screen");
-				Assert.Contains ("#detailsTitleText \"Maquis Le Baobab\"", s);
+				Assert.DoesNotContain ("notification 2", s);
+				s = d.Run ("tap menuButton", "item left_drawer 4", "tab 0", "wait 1000", "item listview 0", "screen");
+				Assert.Contains ("#detailsTitleText \"Marché d'Agbalépédo\"", s);
 				Assert.DoesNotContain ("editMessage", s);
 			}
 		}
