@@ -32,8 +32,20 @@ namespace MivaTec.Tests
 			for (int i = 0; i + 1 < settings.Length; i += 2)
 				Utils.SaveSetting (settings [i], settings [i + 1]);
 			d.Phone.Launch ();
-			d.Expect ("Les + récents", 30);
+			Settled (d, "Les + récents");
 			return d;
+		}
+
+		/// <summary>Runs the commands, then gives the screen once TEXT is on it and no loading dialog is left.</summary>
+		static string Settled (Device d, string text, params string [] commands)
+		{
+			d.Run (commands);
+			var s = d.Expect (text, 30);
+			for (int i = 0; i < 100 && s.Contains ("\"Chargement...\""); i++) {
+				Thread.Sleep (100);
+				s = d.Run ("screen");
+			}
+			return s;
 		}
 
 		static ApiServer.Happening Ev (int id, DateTime start, string description = "Concert en plein air.")
@@ -54,16 +66,16 @@ namespace MivaTec.Tests
 			data.Events [0].Description = "Soixante musiciens de Lomé et d'Accra jouent sur la plage toute la nuit.";
 			data.Events.Add (Ev (25, now.AddDays (-3)));
 			using (var d = Home ()) {
-				var s = d.Run ("tap menuButton", "item left_drawer 9", "screen");
+				var s = Settled (d, "\"Concert 1\"", "tap menuButton", "item left_drawer 9");
 				Assert.Contains ("#tv_state \"Le " + now.AddDays (1).ToString ("dd/MM/yyyy", fr) + " à 20:00\"", s);
 				Assert.Contains ("#tv_age \"Soixante musiciens de Lomé et d'Accra jouent sur l...\"", s);
 				Assert.DoesNotContain ("Concert 21", s);
-				s = d.Run ("scroll lv_events", "scroll lv_events", "screen");
+				Settled (d, "lv_events", "scroll lv_events");
+				s = Settled (d, "Concert 24", "scroll lv_events");
 				Assert.Contains ("#tv_comment \"Concert 24\" {#183152}", s);
 				Assert.Contains ("{bg #F5F5F5}", s);
 				Assert.Contains ("#tv_comment \"Concert 25\" {#888888}", s);
-				s = d.Run ("refresh swipe_events", "screen");
-				Assert.Contains ("\"Concert 1\"", s);
+				s = Settled (d, "\"Concert 1\"", "refresh swipe_events");
 				Assert.DoesNotContain ("Concert 21", s);
 				s = d.Run ("item lv_events 1", "screen");
 				Assert.StartsWith ("EventDetails", s);
@@ -76,14 +88,12 @@ namespace MivaTec.Tests
 		{
 			data.Events.Clear ();
 			using (var d = Home ()) {
-				var s = d.Run ("tap menuButton", "item left_drawer 9", "screen");
-				Assert.Contains ("#tv_empty_message \"Aucun évènement pour le moment\"", s);
+				var s = Settled (d, "#tv_empty_message \"Aucun évènement pour le moment\"", "tap menuButton", "item left_drawer 9");
 				Assert.DoesNotContain ("lv_events", s);
 				data.Events.Add (Ev (1, DateTime.Now.AddDays (1)));
-				Assert.Contains ("\"Concert 1\"", d.Run ("refresh swipe_events", "screen"));
+				Settled (d, "\"Concert 1\"", "refresh swipe_events");
 				data.Events = null;
-				s = d.Run ("refresh swipe_events", "screen");
-				Assert.Contains ("Problème de connexion internet", s);
+				Settled (d, "Problème de connexion internet", "refresh swipe_events");
 			}
 		}
 
@@ -93,7 +103,8 @@ namespace MivaTec.Tests
 			data.Events.RemoveAll (e => e.Id != 1);
 			var yesterday = JsonConvert.SerializeObject (new Dictionary<int, DateTime> { { 1, DateTime.UtcNow.AddHours (-25) } });
 			using (var d = Home ("eventsViews", yesterday)) {
-				var s = d.Run ("tap menuButton", "item left_drawer 9", "item lv_events 0", "screen");
+				Settled (d, "Soirée Jazz", "tap menuButton", "item left_drawer 9");
+				var s = d.Run ("item lv_events 0", "screen");
 				Assert.Contains ("#title \"Soirée Jazz au Patio\"", s);
 				Assert.Contains ("#description \"Quartet de jazz en terrasse, réservation conseillée.\"", s);
 				Assert.Contains ("#startDate \"Samedi 19 décembre 2026 de 20:00 à 23:30\"", s);
@@ -103,10 +114,10 @@ namespace MivaTec.Tests
 				Assert.Contains ("android.intent.action.CALL tel:0022822201020", d.Run ("back", "tap imageTel", "screen"));
 				Assert.Contains ("android.intent.action.VIEW www.lepatio-lome.example", d.Run ("tap imageSite", "screen"));
 
-				s = d.Run ("tap menuButton", "menu \"Ajouter à l'agenda\"", "wait 500", "screen");
-				Assert.Contains ("\"L'évènement a bien été enregistré dans ton agenda\"", s);
-				s = d.Run ("back", "tap imageAgenda", "wait 500", "screen");
-				Assert.Contains ("\"L'évènement a bien été enregistré dans ton agenda\"", s);
+				d.Run ("tap menuButton", "menu \"Ajouter à l'agenda\"");
+				d.Expect ("\"L'évènement a bien été enregistré dans ton agenda\"");
+				d.Run ("back", "tap imageAgenda");
+				d.Expect ("\"L'évènement a bien été enregistré dans ton agenda\"");
 				var calendar = CalendarContract.Instances.Query (d.Phone.Resolver, new [] { "title" }, 0, long.MaxValue);
 				Assert.Equal (1, calendar.Count);
 
@@ -119,7 +130,7 @@ namespace MivaTec.Tests
 				Assert.Contains ("message/rfc822 SUBJECT=Evènement - Soirée Jazz au Patio", s);
 
 				// The view of yesterday has expired: this one counts, the next one today does not.
-				d.Run ("back", "item lv_events 0", "screen");
+				Settled (d, "EventDetails", "back", "item lv_events 0");
 				Assert.Equal (1, data.Events [0].Views);
 			}
 		}
@@ -134,7 +145,7 @@ namespace MivaTec.Tests
 				push.PutString ("message", "Le marché de Noël ouvre bientôt");
 				push.PutString ("id", "2");
 				d.Phone.Push (push);
-				var s = d.Run ("notification 1", "wait 1000", "screen");
+				var s = Settled (d, "#startDate", "notification 1");
 				Assert.Contains ("#startDate \"Du Dimanche 20 décembre 2026 à 09:00 au jeudi 24 décembre 2026 à 20:00\"", s);
 				Assert.Contains ("#telTxt \"Appeler\" {#888888}", s);
 				Assert.DoesNotContain ("#tel ", s);
@@ -152,7 +163,7 @@ namespace MivaTec.Tests
 				var s = d.Expect ("#PubLayout {bg bitmap 720x1280}");
 				Assert.StartsWith ("SplashPubActivity", s);
 				Assert.Contains ("VIEW http://www.festival-saveurs.example", d.Run ("tap PubLayout", "screen"));
-				Assert.StartsWith ("MainActivity", d.Expect ("Les + récents", 10));
+				Assert.StartsWith ("MainActivity", d.Expect ("Les + récents", 20));
 			}
 		}
 
@@ -198,7 +209,7 @@ namespace MivaTec.Tests
 			using (var d = Home ("rateAppNew", "later", "rateLastSeenNew", DateTime.Now.AddDays (-3).ToString (fr))) {
 				Assert.Contains ("(app closed)", d.Run ("back", "tap later", "screen"));
 				d.Phone.Launch ();
-				d.Expect ("Les + récents", 30);
+				Settled (d, "Les + récents");
 				Assert.Contains ("(app closed)", d.Run ("back", "screen"));
 			}
 			using (var d = Home ("rateAppNew", "never"))
@@ -214,16 +225,18 @@ namespace MivaTec.Tests
 			push.PutString ("id", "3");
 			using (var d = Home ()) {
 				d.Phone.Push (push);
-				var s = d.Run ("tap menuButton", "item left_drawer 4", "tab 0", "wait 1000", "item listview 0", "screen");
+				Settled (d, "Marché d'Agbalépédo", "tap menuButton", "item left_drawer 4", "tab 0");
+				var s = Settled (d, "#detailsTitleText", "item listview 0");
 				Assert.Contains ("notification 1: \"MivaTec\" \"Découvre le Maquis Le Baobab\"", s);
 				Assert.Contains ("#editMessageText \"Tu peux gagner des points", s);
 				d.Run ("back", "tap menuButton", "item left_drawer 13", "check radioSortRate", "check radioTipsNo", "check radioNotifsNo");
 				d.Phone.Push (push);
 
-				s = d.Run ("tap menuButton", "item left_drawer 3", "tab 2", "wait 1000", "screen");
+				s = Settled (d, "Burger Palace", "tap menuButton", "item left_drawer 3", "tab 2");
 				Assert.Equal ("TextView #cont_titre \"Chez Tante Ablavi\"|TextView #cont_titre \"Le Patio\"|TextView #cont_titre \"Burger Palace\"", Rows (s, "cont_titre"));
 				Assert.DoesNotContain ("notification 2", s);
-				s = d.Run ("tap menuButton", "item left_drawer 4", "tab 0", "wait 1000", "item listview 0", "screen");
+				Settled (d, "Marché d'Agbalépédo", "tap menuButton", "item left_drawer 4", "tab 0");
+				s = Settled (d, "#detailsTitleText", "item listview 0");
 				Assert.Contains ("#detailsTitleText \"Marché d'Agbalépédo\"", s);
 				Assert.DoesNotContain ("editMessage", s);
 			}
