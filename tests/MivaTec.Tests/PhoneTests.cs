@@ -146,10 +146,13 @@ namespace MivaTec.Tests
 		public void OutsideLinksOpenTheBrowserOrMail ()
 		{
 			using (var d = MainOffline ()) {
+				Dismiss (d);
 				d.Run ("tap menuButton", "item left_drawer 15");
 				Assert.Contains ("outside the app: chooser \"Open with\": android.intent.action.VIEW http://citydirectory.example/conditions-utilisation", d.Phone.Screen ());
+				Dismiss (d);
 				d.Run ("tap menuButton", "item left_drawer 16");
 				Assert.Contains ("android.intent.action.SEND type=message/rfc822 EMAIL=contact@citydirectory.example", d.Phone.Screen ());
+				Dismiss (d);
 				d.Run ("tap menuButton", "item left_drawer 17");
 				Assert.Contains ("outside the app: android.intent.action.VIEW https://play.google.com/store/apps/details?id=com.mivatec.app", d.Phone.Screen ());
 			}

@@ -160,6 +160,8 @@ namespace StandIn
 			string Arg (int i) { return args [i].Trim ('"'); }
 			double Num (int i) { return double.Parse (args [i], CultureInfo.InvariantCulture); }
 			string output = "";
+			if (args [0] != "screen" && args [0] != "expect" && args [0] != "wait" && args [0] != "back")
+				WaitWhileLoading ();
 			switch (args [0]) {
 			case "screen":
 				WaitIdle ();
@@ -272,6 +274,16 @@ namespace StandIn
 				if (sw.Elapsed.TotalSeconds > seconds)
 					throw new TimeoutException ("\"" + text + "\" did not come on screen in " + seconds + " s:\n" + Screen ());
 				Thread.Sleep (100);
+			}
+		}
+
+		/// <summary>The user waits while a progress dialog shows (up to 20 s): nothing can be tapped under it.</summary>
+		void WaitWhileLoading ()
+		{
+			var sw = System.Diagnostics.Stopwatch.StartNew ();
+			while (Ui.Call (() => Dialogs (stack.LastOrDefault ()).LastOrDefault () is ProgressDialog) && sw.Elapsed.TotalSeconds < 20) {
+				Thread.Sleep (100);
+				WaitIdle (100);
 			}
 		}
 
