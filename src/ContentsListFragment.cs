@@ -16,7 +16,7 @@ namespace MivaTec
 {
 	/// <summary>
 	/// Base of the places lists (GenericContents, GenericLastContents, VedetteFragment): pages of
-	/// AppParams.TAILLE_LISTE places loaded when the last row is visible, a pull reloads from the
+	/// PageSize places loaded when the last row is visible, a pull reloads from the
 	/// first page, a tap opens ContentDetails.
 	/// </summary>
 	public abstract class ContentsListFragment : Fragment
@@ -42,6 +42,13 @@ namespace MivaTec
 		bool isTotalReached;
 
 		protected abstract Task<List<Contenu>> GetContents (int offset);
+
+		/// <summary>
+		/// The number of places the server sends in a page for this list.
+		/// </summary>
+		protected virtual int PageSize {
+			get { return AppParams.TAILLE_LISTE; }
+		}
 
 		public override void OnCreate (Bundle savedInstanceState)
 		{
@@ -97,7 +104,7 @@ namespace MivaTec
 					offset = 0;
 					progressDialog.Show ();
 					contenus = await GetContents (0);
-					isTotalReached = contenus.Count < AppParams.TAILLE_LISTE;
+					isTotalReached = contenus.Count < PageSize;
 					progressDialog.Dismiss ();
 					isLoading = false;
 				}
@@ -115,10 +122,10 @@ namespace MivaTec
 		{
 			try {
 				isLoading = true;
-				offset += AppParams.TAILLE_LISTE;
+				offset += PageSize;
 				progressDialog.Show ();
 				List<Contenu> moreContents = await GetContents (offset);
-				if (moreContents.Count < AppParams.TAILLE_LISTE) {
+				if (moreContents.Count < PageSize) {
 					isTotalReached = true;
 				}
 				// Added to the list the adapter holds, so notifying it shows the new rows.

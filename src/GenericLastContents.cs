@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -15,6 +16,13 @@ namespace MivaTec
 		public static GenericLastContents NewInstance (string title, string cmd, User user)
 		{
 			return new GenericLastContents { cmd = cmd, user = user };
+		}
+
+		/// <summary>
+		/// ContentData asks for 10 places at most in a page of the latest and best rated.
+		/// </summary>
+		protected override int PageSize {
+			get { return cmd == AppParams.PostKeys.GET_LAST_ADDED || cmd == AppParams.PostKeys.GET_BEST_RATED ? Math.Min (AppParams.TAILLE_LISTE, 10) : AppParams.TAILLE_LISTE; }
 		}
 
 		protected override Task<List<Contenu>> GetContents (int offset)
