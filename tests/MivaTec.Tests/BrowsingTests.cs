@@ -1,0 +1,304 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using ApiServer;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace MivaTec.Tests
+{
+	/// <summary>Browsing on the phone, online: home tabs, category screens, search, place details, map,
+	/// favourites, recently viewed places, distances.</summary>
+	[Collection ("server")]
+	public class BrowsingTests
+	{
+		readonly Server server;
+
+		public BrowsingTests (ServerFixture fixture)
+		{
+			server = fixture.Server;
+			server.Reset ();
+			// The device's position is kept by the app for the whole process.
+			AppParams.CURRENT_LOCATION = null;
+		}
+
+		/// <summary>A phone on the home screen, the featured places shown.</summary>
+		static Device Home ()
+		{
+			var d = Device.Started ();
+			d.Expect ("Chez Tante Ablavi");
+			return d;
+		}
+
+		static List<string> Titles (string screen)
+		{
+			return Regex.Matches (screen, "#cont_titre \"([^\"]*)\"").Select (m => m.Groups [1].Value).ToList ();
+		}
+
+		/// <summary>The lines of the list row that shows this title.</summary>
+		static string Row (string screen, string title)
+		{
+			var m = Regex.Match (screen, "#cont_titre \"" + Regex.Escape (title) + "\"(.|\n)*?(?=row \\d+:|\n\\S|$)");
+			Assert.True (m.Success, title + " is not on screen:\n" + screen);
+			return m.Value;
+		}
+
+		/// <summary>Opens drawer row N and waits for TEXT.</summary>
+		static string Drawer (Device d, int row, string text)
+		{
+			d.Run ("tap menuButton", "item left_drawer " + row);
+			return d.Expect (text);
+		}
+
+		int Count (string cmd)
+		{
+			lock (server.Received)
+				return server.Received.Count (c => c == cmd);
+		}
+
+		[Fact]
+		public void HomeTabsListFeaturedNewestAndBestRatedAndOpenDetails ()
+		{
+			using (var d = Home ()) {
+				var featured = d.Run ("screen");
+				Assert.Equal (new [] { "Chez Tante Ablavi", "Hôtel du Golfe", "Le Patio", "Zen Spa Lomé" }, Titles (featured));
+				var row = Row (featured, "Hôtel du Golfe");
+				foreach (var line in new [] { "#cont_note [etoile4]", "#cont_avis \"3 avis\"", "#cont_adresse \"Boulevard du Mono\"", "#cont_quartier \"Nyékonakpoè\"", "#cont_ouvert \"ouvert\"" })
+					Assert.Contains (line, row);
+				d.Run ("tab 1");
+				var newest = d.Expect ("Burger Palace");
+				Assert.Equal (new [] { "Ciné Lumière", "Supermarché Le Panier", "Résidence Les Cocotiers" }, Titles (newest).Take (3));
+				Assert.Contains ("#cont_adresse \"Boulevard du 13 Janvier, Hédzranawo...\"", newest);
+				d.Run ("tab 2");
+				Assert.Equal (new [] { "Chez Tante Ablavi", "Zen Spa Lomé", "Pâtisserie La Royale" }, Titles (d.Expect ("Pâtisserie La Royale")).Take (3));
+				d.Run ("item listview 1");
+				Assert.Contains ("ContentDetails", d.Expect ("#detailsTitleText \"Zen Spa Lomé\""));
+			}
+		}
+
+		[Fact]
+		public void LatestPlacesLoadPagesOfTenUntilAShortOne ()
+		{
+			using (var d = Home ()) {
+				d.Run ("tab 1");
+				d.Expect ("Burger Palace");
+				Assert.Equal (10, Titles (d.Run ("scroll listview", "screen")).Count);
+				Assert.Equal ("Le Patio", Titles (d.Run ("scroll listview", "screen")).Last ());
+				// 23 approved places: pages of 10, 10 and 3; the short one ends the paging.
+				Assert.Contains ("row 22:", d.Run ("scroll listview", "screen"));
+				Assert.Equal (3, Count ("getLastAdded"));
+				d.Run ("scroll listview");
+				Assert.Equal (3, Count ("getLastAdded"));
+			}
+		}
+
+		[Fact]
+		public void CategoryScreenTabsFiltersAndSearch ()
+		{
+			using (var d = Home ()) {
+				var sejour = Drawer (d, 5, "Auberge Le Voyageur");
+				Assert.Contains ("#textview_title \"Séjour\"", sejour);
+				Assert.Contains ("#tabs [Auberges] | Hôtels | Résidences meublées", sejour);
+				d.Run ("tab 1");
+				d.Expect ("Hôtel du Golfe");
+				d.Run ("tap menuOtherButton", "pick filterPrice \"Pas cher\"");
+				Assert.Contains ("#emptyText \"Aucun établissement pour le moment\"", d.Expect ("Aucun établissement"));
+				d.Run ("tap menuSearchBtn", "tap btnOptions");
+				var search = d.Expect ("#spinnerSubCategory \"Hôtels\"");
+				Assert.Contains ("#spinnerCategory \"Séjour\"", search);
+			}
+		}
+
+		[Fact]
+		public void CategoryTabListsItsLeavesAndReloadsOnEachFilter ()
+		{
+			using (var d = Home ()) {
+				Assert.Contains ("[Coiffure] | Esthétique | Spa & Massage", Drawer (d, 2, "Salon Belle Tresse"));
+				Assert.Equal (new [] { "Barbier du Boulevard", "Salon Belle Tresse" }, Titles (d.Run ("screen")));
+				d.Run ("tap menuOtherButton", "pick filterSubCategory \"Barbier\"");
+				Assert.Equal (new [] { "Barbier du Boulevard" }, Titles (d.Run ("screen")));
+				d.Run ("pick filterSubCategory \"Toutes les sous-catégories\"", "pick filterQuartier \"Adidogomé\"");
+				Assert.Equal (new [] { "Salon Belle Tresse" }, Titles (d.Run ("screen")));
+				d.Run ("pick filterPrice \"Cher\"");
+				Assert.Contains ("Aucun établissement pour le moment", d.Run ("screen"));
+			}
+		}
+
+		[Fact]
+		public void CategoryTabPagesUntilAShortPageAndRefreshes ()
+		{
+			for (int i = 1; i <= 25; i++)
+				server.Data.Places.Add (new Place { Id = 100 + i, Titre = "Club " + i.ToString ("00"), Adresse = "Rue " + i, Approuved = 1, QuartierId = 2, RubriqueId = 63, Prix = 1, Creation = new DateTime (2026, 1, i) });
+			using (var d = Home ()) {
+				Drawer (d, 7, "Ciné Lumière");
+				d.Run ("tab 2");
+				var first = d.Expect ("Club 01");
+				Assert.Equal ("Club 10", Titles (first).Last ());
+				int asked = Count ("getClosest");
+				Assert.Contains ("row 25:", d.Run ("scroll listview", "screen"));
+				Assert.Equal (asked + 1, Count ("getClosest"));
+				d.Run ("scroll listview");
+				Assert.Equal (asked + 1, Count ("getClosest"));
+				server.Data.Places.First (p => p.Id == 101).Titre = "Club Zumba";
+				d.Run ("refresh swipeRefreshLayout");
+				Assert.Equal ("Club 02", Titles (d.Expect ("row 0:")).First ());
+				Assert.Equal (asked + 2, Count ("getClosest"));
+			}
+		}
+
+		[Fact]
+		public void CategoryListFollowsTheSortingSetting ()
+		{
+			using (var d = Home ()) {
+				d.Run ("location 6.1289 1.2071");
+				Drawer (d, 3, "Maquis Le Baobab");
+				d.Run ("tab 2");
+				Assert.Equal (new [] { "Le Patio", "Chez Tante Ablavi", "Burger Palace" }, Titles (d.Expect ("Burger Palace")));
+				var orders = new Dictionary<string, string []> {
+					{ "radioSortDate", new [] { "Burger Palace", "Le Patio", "Chez Tante Ablavi" } },
+					{ "radioSortRate", new [] { "Chez Tante Ablavi", "Le Patio", "Burger Palace" } },
+					{ "radioSortName", new [] { "Burger Palace", "Chez Tante Ablavi", "Le Patio" } }
+				};
+				foreach (var o in orders) {
+					Drawer (d, 13, "Par nom");
+					d.Run ("check " + o.Key);
+					Drawer (d, 3, "Restauration");
+					d.Run ("tab 2", "refresh swipeRefreshLayout");
+					Assert.Equal (o.Value, Titles (d.Expect ("Burger Palace")));
+				}
+			}
+		}
+
+		[Fact]
+		public void SearchNeedsPrecisionThenListsMatchesOrSaysNone ()
+		{
+			using (var d = Home ()) {
+				Drawer (d, 8, "searchText");
+				d.Run ("tap btnSearch");
+				d.Expect ("Ta recherche n'est pas assez précise");
+				d.Run ("back", "type searchText cuisine", "tap btnOptions", "pick spinnerCategory \"Restauration\"", "pick spinnerQuartier \"Bè\"", "tap btnSearch");
+				Assert.Equal (new [] { "Chez Tante Ablavi" }, Titles (d.Expect ("Chez Tante Ablavi")));
+				d.Run ("tap btnOptions", "pick spinnerQuartier \"Agoè\"", "tap btnSearch");
+				d.Expect ("Aucun contenu ne correspond à ta recherche");
+				d.Run ("tap btnOptions", "pick spinnerQuartier \"Nyékonakpoè\"", "tap btnSearch");
+				d.Expect ("Le Patio");
+				d.Run ("item listPartners 0");
+				Assert.Contains ("ContentDetails", d.Expect ("#detailsTitleText \"Le Patio\""));
+			}
+		}
+
+		[Fact]
+		public void PlaceDetailsShowAllAndTheMenuActs ()
+		{
+			using (var d = Home ()) {
+				d.Run ("item listview 0");
+				var s = d.Expect ("Comme à la maison.");
+				foreach (var line in new [] { "#detailsRubrique \"Cuisine togolaise\"", "#detailsNote [listec]", "#iconPrice [money_1]",
+					"#detailsAdresse \"Bè - 12 rue du Marché de Bè - À côté de la pharmacie du marché\"", "#detailsDescription \"Cuisine togolaise familiale",
+					"#phoneText \"(+228) 22 21 23 45 \"", "#siteText \"www.tante-ablavi.example\"",
+					"#hours \"Lundi, Mardi, Mercredi, Jeudi, Vendredi, Samedi : 11h00 à 22h00 \nDimanche : 12h00 à 16h00 \n\"",
+					"#detailsUserLogin \"afi\"" })
+					Assert.Contains (line, s);
+				Assert.Matches ("#openClose \"(OUVERT|FERMÉ)\"", s);
+				Assert.Equal (3, Regex.Matches (s.Substring (s.IndexOf ("#galleryLayout"), s.IndexOf ("#galleryEventLayout") - s.IndexOf ("#galleryLayout")), "bitmap").Count);
+				Assert.DoesNotContain ("#editMessage", s);
+				Assert.DoesNotContain ("#favoriLayout", s);
+
+				d.Run ("tap menuButton", "menu \"Ajouter aux favoris\"");
+				s = d.Run ("screen");
+				Assert.Contains ("toast: \"L'établissement a été ajouté à vos favoris\"", s);
+				Assert.Contains ("#favoriLayout", s);
+				d.Run ("tap menuButton", "menu \"Partager\"", "tap shareSms", "tap menuButton", "menu \"Partager\"", "tap shareMail",
+					"tap menuButton", "menu \"Ajouter aux contacts\"", "tap menuButton", "menu \"Appeler\"", "tap phoneImage", "tap imageSite");
+				s = d.Run ("screen");
+				Assert.Contains ("type=vnd.android-dir/mms-sms sms_body=Cet établissement pourrait vous intéresser : \nChez Tante Ablavi (Cuisine togolaise)", s);
+				Assert.Contains ("chooser \"Send mail...\": android.intent.action.SEND type=message/rfc822 SUBJECT=Etablissement - Chez Tante Ablavi - Cuisine togolaise", s);
+				Assert.Contains ("android.intent.action.INSERT content://contacts/people name=Chez Tante Ablavi phone=+22822212345", s);
+				Assert.Equal (2, Regex.Matches (s, "android.intent.action.CALL tel:0022822212345").Count);
+				Assert.Contains ("chooser \"Open with\": android.intent.action.VIEW http://www.tante-ablavi.example", s);
+				d.Run ("tap menuButton", "menu \"Supprimer des favoris\"");
+				s = d.Run ("screen");
+				Assert.Contains ("toast: \"L'établissement a été retiré de vos favoris\"", s);
+				Assert.DoesNotContain ("#favoriLayout", s);
+			}
+		}
+
+		[Fact]
+		public void TipsBannerOnlyForAnIncompletePlaceUnlessTurnedOffAndViewsCountOnceADay ()
+		{
+			using (var d = Home ()) {
+				Drawer (d, 2, "Salon Belle Tresse");
+				d.Run ("item listview 1");
+				var s = d.Expect ("Aucun évènement");
+				Assert.Contains ("#editMessageText \"Tu peux gagner des points", s);
+				Assert.Contains ("#noPhoto \"Aucune photo\"", s);
+				Assert.Contains ("#imagePin [localisationGris]", s);
+				// No GPS: the pin opens nothing.
+				Assert.StartsWith ("ContentDetails", d.Run ("tap maplayout", "back", "item listview 1", "screen"));
+				Assert.Equal (1, server.Data.PlaceOf (6).Views);
+				Utils.SaveSetting ("contentsViews", JsonConvert.SerializeObject (new Dictionary<int, DateTime> { { 6, DateTime.UtcNow.AddHours (-25) } }));
+				Drawer (d, 13, "Par nom");
+				d.Run ("check radioTipsNo");
+				Drawer (d, 2, "Salon Belle Tresse");
+				d.Run ("item listview 1");
+				Assert.DoesNotContain ("#editMessage", d.Expect ("Aucun évènement"));
+				Assert.Equal (2, server.Data.PlaceOf (6).Views);
+			}
+		}
+
+		[Fact]
+		public void MapPinOpensTheMapWithThePlaceMarker ()
+		{
+			using (var d = Home ()) {
+				d.Run ("item listview 2");
+				d.Expect ("#detailsTitleText \"Le Patio\"");
+				d.Run ("tap maplayout");
+				Assert.Contains ("MapView #osm_map centre 6.1289,1.2071 markers: \"Le Patio\" 6.1289,1.2071", d.Expect ("OSMActivity"));
+			}
+		}
+
+		[Fact]
+		public void FavouritesAreFiledUnderTheirTopCategoryAndLeaveWhenRemoved ()
+		{
+			using (var d = Home ()) {
+				foreach (var row in new [] { "0", "3" }) {
+					d.Run ("item listview " + row, "wait 500", "tap menuButton", "menu \"Ajouter aux favoris\"", "back");
+				}
+				var s = Drawer (d, 11, "Zen Spa Lomé");
+				Assert.Contains ("#tabs [Beauté & Bien-être] | Restauration", s);
+				Assert.Contains ("ImageView #contentFavorite", s);
+				d.Run ("tab 1");
+				d.Expect ("Chez Tante Ablavi");
+				d.Run ("item listview 0", "wait 500", "tap menuButton", "menu \"Supprimer des favoris\"", "back");
+				s = d.Expect ("Favoris");
+				Assert.Contains ("#tabs [Beauté & Bien-être]\n", s);
+				Assert.Equal (new [] { "Zen Spa Lomé" }, Titles (s));
+			}
+		}
+
+		[Fact]
+		public void RecentlyViewedListsOpenedPlacesOrSaysThereAreNone ()
+		{
+			using (var d = Home ()) {
+				Drawer (d, 12, "Aucun établissement consulté récemment");
+				Drawer (d, 0, "Le Patio");
+				d.Run ("item listview 2", "wait 500", "back");
+				var s = Drawer (d, 12, "Le Patio");
+				Assert.DoesNotContain ("Aucun établissement consulté", s);
+				Assert.Equal (new [] { "Le Patio" }, Titles (s));
+			}
+		}
+
+		[Fact]
+		public void RowsShowTheDistanceFromTheDevice ()
+		{
+			using (var d = Home ()) {
+				d.Run ("tab 1");
+				Assert.Contains ("TextView #cont_distance\n", Row (d.Expect ("Zen Spa Lomé"), "Zen Spa Lomé"));
+				d.Run ("location 6.1289 1.2071", "refresh swipeRefreshLayout");
+				Assert.Contains ("TextView #cont_distance \"4 km\"", Row (d.Expect (" km\""), "Zen Spa Lomé"));
+			}
+		}
+	}
+}
