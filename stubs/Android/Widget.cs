@@ -284,6 +284,8 @@ namespace Android.Widget
 		internal readonly Dictionary<int, bool> checkedItems = new Dictionary<int, bool> ();
 
 		public void SetSelection (int position) { FirstVisiblePosition = Math.Max (0, position); Post (Layout); }
+		/// <summary>A new adapter shows its list from the top.</summary>
+		protected override void OnAdapterSet () { FirstVisiblePosition = 0; base.OnAdapterSet (); }
 		public void SetItemChecked (int position, bool value) { checkedItems [position] = value; }
 
 		internal override void Layout ()

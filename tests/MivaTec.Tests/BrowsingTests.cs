@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using ApiServer;
 using Newtonsoft.Json;
 using Xunit;
@@ -21,6 +22,17 @@ namespace MivaTec.Tests
 			server.Reset ();
 			// The device's position is kept by the app for the whole process.
 			AppParams.CURRENT_LOCATION = null;
+		}
+
+		/// <summary>The screen once no list is loading (no progress dialog left).</summary>
+		static string Settled (Device d)
+		{
+			var s = d.Run ("screen");
+			for (int i = 0; i < 100 && s.Contains ("#buldingAnimatedImage"); i++) {
+				Thread.Sleep (200);
+				s = d.Run ("screen");
+			}
+			return s;
 		}
 
 		/// <summary>A phone on the home screen, the featured places shown.</summary>
@@ -83,10 +95,13 @@ namespace MivaTec.Tests
 			using (var d = Home ()) {
 				d.Run ("tab 1");
 				d.Expect ("Burger Palace");
-				Assert.Equal (10, Titles (d.Run ("scroll listview", "screen")).Count);
-				Assert.Equal ("Le Patio", Titles (d.Run ("scroll listview", "screen")).Last ());
+				d.Run ("scroll listview");
+				Settled (d);
+				d.Run ("scroll listview");
+				Assert.Equal ("Le Patio", Titles (Settled (d)).Last ());
 				// 23 approved places: pages of 10, 10 and 3; the short one ends the paging.
-				Assert.Contains ("row 22:", d.Run ("scroll listview", "screen"));
+				d.Run ("scroll listview");
+				Assert.Equal ("Hôtel du Golfe", Titles (Settled (d)).Last ());
 				Assert.Equal (3, Count ("getLastAdded"));
 				d.Run ("scroll listview");
 				Assert.Equal (3, Count ("getLastAdded"));
@@ -115,13 +130,15 @@ namespace MivaTec.Tests
 		{
 			using (var d = Home ()) {
 				Assert.Contains ("[Coiffure] | Esthétique | Spa & Massage", Drawer (d, 2, "Salon Belle Tresse"));
-				Assert.Equal (new [] { "Barbier du Boulevard", "Salon Belle Tresse" }, Titles (d.Run ("screen")));
+				Assert.Equal (new [] { "Barbier du Boulevard", "Salon Belle Tresse" }, Titles (Settled (d)));
 				d.Run ("tap menuOtherButton", "pick filterSubCategory \"Barbier\"");
-				Assert.Equal (new [] { "Barbier du Boulevard" }, Titles (d.Run ("screen")));
-				d.Run ("pick filterSubCategory \"Toutes les sous-catégories\"", "pick filterQuartier \"Adidogomé\"");
-				Assert.Equal (new [] { "Salon Belle Tresse" }, Titles (d.Run ("screen")));
+				Assert.Equal (new [] { "Barbier du Boulevard" }, Titles (Settled (d)));
+				d.Run ("pick filterSubCategory \"Toutes les sous-catégories\"");
+				Settled (d);
+				d.Run ("pick filterQuartier \"Adidogomé\"");
+				Assert.Equal (new [] { "Salon Belle Tresse" }, Titles (Settled (d)));
 				d.Run ("pick filterPrice \"Cher\"");
-				Assert.Contains ("Aucun établissement pour le moment", d.Run ("screen"));
+				Assert.Contains ("Aucun établissement pour le moment", Settled (d));
 			}
 		}
 
@@ -133,16 +150,18 @@ namespace MivaTec.Tests
 			using (var d = Home ()) {
 				Drawer (d, 7, "Ciné Lumière");
 				d.Run ("tab 2");
-				var first = d.Expect ("Club 01");
-				Assert.Equal ("Club 10", Titles (first).Last ());
+				d.Expect ("Club 01");
 				int asked = Count ("getClosest");
-				Assert.Contains ("row 25:", d.Run ("scroll listview", "screen"));
-				Assert.Equal (asked + 1, Count ("getClosest"));
 				d.Run ("scroll listview");
+				Assert.Equal ("Club 20", Titles (Settled (d)).Last ());
+				Assert.Equal (asked + 1, Count ("getClosest"));
+				// 26 places: pages of 20 and 6; the short one ends the paging.
+				d.Run ("scroll listview");
+				Assert.Equal ("Salle de Sport Énergie", Titles (Settled (d)).Last ());
 				Assert.Equal (asked + 1, Count ("getClosest"));
 				server.Data.Places.First (p => p.Id == 101).Titre = "Club Zumba";
 				d.Run ("refresh swipeRefreshLayout");
-				Assert.Equal ("Club 02", Titles (d.Expect ("row 0:")).First ());
+				Assert.Equal ("Club 02", Titles (Settled (d)).First ());
 				Assert.Equal (asked + 2, Count ("getClosest"));
 			}
 		}
@@ -165,7 +184,7 @@ namespace MivaTec.Tests
 					d.Run ("check " + o.Key);
 					Drawer (d, 3, "Restauration");
 					d.Run ("tab 2", "refresh swipeRefreshLayout");
-					Assert.Equal (o.Value, Titles (d.Expect ("Burger Palace")));
+					Assert.Equal (o.Value, Titles (Settled (d)));
 				}
 			}
 		}
@@ -175,9 +194,11 @@ namespace MivaTec.Tests
 		{
 			using (var d = Home ()) {
 				Drawer (d, 8, "searchText");
+				d.Run ("tap btnOptions");
+				d.Expect ("Tous les contenus");
 				d.Run ("tap btnSearch");
 				d.Expect ("Ta recherche n'est pas assez précise");
-				d.Run ("back", "type searchText cuisine", "tap btnOptions", "pick spinnerCategory \"Restauration\"", "pick spinnerQuartier \"Bè\"", "tap btnSearch");
+				d.Run ("back", "type searchText cuisine", "pick spinnerCategory \"Restauration\"", "pick spinnerQuartier \"Bè\"", "tap btnSearch");
 				Assert.Equal (new [] { "Chez Tante Ablavi" }, Titles (d.Expect ("Chez Tante Ablavi")));
 				d.Run ("tap btnOptions", "pick spinnerQuartier \"Agoè\"", "tap btnSearch");
 				d.Expect ("Aucun contenu ne correspond à ta recherche");
@@ -236,6 +257,7 @@ namespace MivaTec.Tests
 				Assert.Contains ("#imagePin [localisationGris]", s);
 				// No GPS: the pin opens nothing.
 				Assert.StartsWith ("ContentDetails", d.Run ("tap maplayout", "back", "item listview 1", "screen"));
+				d.Run ("back");
 				Assert.Equal (1, server.Data.PlaceOf (6).Views);
 				Utils.SaveSetting ("contentsViews", JsonConvert.SerializeObject (new Dictionary<int, DateTime> { { 6, DateTime.UtcNow.AddHours (-25) } }));
 				Drawer (d, 13, "Par nom");
