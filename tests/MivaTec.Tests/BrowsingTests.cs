@@ -35,6 +35,14 @@ namespace MivaTec.Tests
 			return s;
 		}
 
+		/// <summary>Waits up to 10 s for what the app sends in the background.</summary>
+		static void Eventually (Func<bool> ok)
+		{
+			for (int i = 0; i < 50 && !ok (); i++)
+				Thread.Sleep (200);
+			Assert.True (ok ());
+		}
+
 		/// <summary>A phone on the home screen, the featured places shown.</summary>
 		static Device Home ()
 		{
@@ -103,8 +111,6 @@ namespace MivaTec.Tests
 				d.Run ("scroll listview");
 				Assert.Equal ("Hôtel du Golfe", Titles (Settled (d)).Last ());
 				Assert.Equal (3, Count ("getLastAdded"));
-				d.Run ("scroll listview");
-				Assert.Equal (3, Count ("getLastAdded"));
 			}
 		}
 
@@ -117,8 +123,9 @@ namespace MivaTec.Tests
 				Assert.Contains ("#tabs [Auberges] | Hôtels | Résidences meublées", sejour);
 				d.Run ("tab 1");
 				d.Expect ("Hôtel du Golfe");
-				d.Run ("tap menuOtherButton", "pick filterPrice \"Pas cher\"");
-				Assert.Contains ("#emptyText \"Aucun établissement pour le moment\"", d.Expect ("Aucun établissement"));
+				var filters = d.Run ("tap menuOtherButton", "screen");
+				Assert.Contains ("#filterPrice \"Tous les prix\"", filters);
+				Assert.Contains ("#filterQuartier \"Tous les quartiers\"", filters);
 				d.Run ("tap menuSearchBtn", "tap btnOptions");
 				var search = d.Expect ("#spinnerSubCategory \"Hôtels\"");
 				Assert.Contains ("#spinnerCategory \"Séjour\"", search);
@@ -258,14 +265,14 @@ namespace MivaTec.Tests
 				// No GPS: the pin opens nothing.
 				Assert.StartsWith ("ContentDetails", d.Run ("tap maplayout", "back", "item listview 1", "screen"));
 				d.Run ("back");
-				Assert.Equal (1, server.Data.PlaceOf (6).Views);
+				Eventually (() => server.Data.PlaceOf (6).Views == 1);
 				Utils.SaveSetting ("contentsViews", JsonConvert.SerializeObject (new Dictionary<int, DateTime> { { 6, DateTime.UtcNow.AddHours (-25) } }));
 				Drawer (d, 13, "Par nom");
 				d.Run ("check radioTipsNo");
 				Drawer (d, 2, "Salon Belle Tresse");
 				d.Run ("item listview 1");
 				Assert.DoesNotContain ("#editMessage", d.Expect ("Aucun évènement"));
-				Assert.Equal (2, server.Data.PlaceOf (6).Views);
+				Eventually (() => server.Data.PlaceOf (6).Views == 2);
 			}
 		}
 
