@@ -107,9 +107,9 @@ namespace MivaTec.Tests
 				Settled (d);
 				d.Run ("scroll listview");
 				Assert.Equal ("Le Patio", Titles (Settled (d)).Last ());
-				// 23 approved places: pages of 10, 10 and 3; the short one ends the paging.
+				// 24 approved places: pages of 10, 10 and 4; the short one ends the paging.
 				d.Run ("scroll listview");
-				Assert.Equal ("Hôtel du Golfe", Titles (Settled (d)).Last ());
+				Assert.Equal ("Maquis Le Zénith", Titles (Settled (d)).Last ());
 				Assert.Equal (3, Count ("getLastAdded"));
 			}
 		}
