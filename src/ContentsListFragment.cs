@@ -15,11 +15,10 @@ using Newtonsoft.Json;
 namespace MivaTec
 {
 	/// <summary>
-	/// Base of the places lists (GenericContents, GenericLastContents, VedetteFragment): pages of
-	/// PageSize places loaded when the last row is visible, a pull reloads from the
-	/// first page, a tap opens ContentDetails.
+	/// Base of the paged lists (the places lists and NotificationsFragment): pages of PageSize
+	/// items loaded when the last row is visible, a pull reloads from the first page.
 	/// </summary>
-	public abstract class ContentsListFragment : Fragment
+	public abstract class PagedListFragment<T> : Fragment
 	{
 		protected Context context;
 		protected ListView listView;
@@ -29,7 +28,7 @@ namespace MivaTec
 		protected TextView emptyText;
 		protected SwipeRefreshLayout swipeRefresh;
 		protected TGProgressDialog progressDialog;
-		protected List<Contenu> contenus;
+		protected List<T> items;
 		/// <summary>
 		/// False for a list the server sends whole (VedetteFragment).
 		/// </summary>
@@ -41,7 +40,16 @@ namespace MivaTec
 		/// </summary>
 		bool isTotalReached;
 
-		protected abstract Task<List<Contenu>> GetContents (int offset);
+		protected abstract Task<List<T>> GetContents (int offset);
+		protected abstract BaseAdapter NewAdapter (List<T> items);
+		protected abstract void OnItemClick (T item);
+
+		/// <summary>
+		/// Whether a resume fetches the first page again rather than rebinding the list.
+		/// </summary>
+		protected virtual bool ReloadOnResume {
+			get { return false; }
+		}
 
 		/// <summary>
 		/// The number of places the server sends in a page for this list.
@@ -70,7 +78,7 @@ namespace MivaTec
 		public override void OnResume ()
 		{
 			base.OnResume ();
-			HandleContents (false);
+			HandleContents (ReloadOnResume);
 		}
 
 		protected void LoadComponents (View rootView)
@@ -99,12 +107,12 @@ namespace MivaTec
 		protected async void HandleContents (bool isRefresh)
 		{
 			try {
-				if (contenus == null || isRefresh) {
+				if (items == null || isRefresh) {
 					isLoading = true;
 					offset = 0;
 					progressDialog.Show ();
-					contenus = await GetContents (0);
-					isTotalReached = contenus.Count < PageSize;
+					items = await GetContents (0);
+					isTotalReached = items.Count < PageSize;
 					progressDialog.Dismiss ();
 					isLoading = false;
 				}
@@ -124,12 +132,12 @@ namespace MivaTec
 				isLoading = true;
 				offset += PageSize;
 				progressDialog.Show ();
-				List<Contenu> moreContents = await GetContents (offset);
+				List<T> moreContents = await GetContents (offset);
 				if (moreContents.Count < PageSize) {
 					isTotalReached = true;
 				}
 				// Added to the list the adapter holds, so notifying it shows the new rows.
-				contenus.AddRange (moreContents);
+				items.AddRange (moreContents);
 				progressDialog.Dismiss ();
 				FillContents (false);
 				isLoading = false;
@@ -144,19 +152,36 @@ namespace MivaTec
 		void FillContents (bool isRefresh)
 		{
 			if (listView.Adapter == null || isRefresh) {
-				listView.Adapter = new ContentAdapter (context, contenus);
+				listView.Adapter = NewAdapter (items);
 			} else {
-				((ContentAdapter)listView.Adapter).NotifyDataSetChanged ();
+				((BaseAdapter)listView.Adapter).NotifyDataSetChanged ();
 			}
 
 			if (emptyText != null) {
-				emptyText.Visibility = contenus.Any () ? ViewStates.Gone : ViewStates.Visible;
+				emptyText.Visibility = items.Any () ? ViewStates.Gone : ViewStates.Visible;
 			}
 		}
 
 		void OnItemClick (object sender, AdapterView.ItemClickEventArgs e)
 		{
-			string contenuJson = JsonConvert.SerializeObject (((ContentAdapter)listView.Adapter).GetContent (e.Position));
+			OnItemClick (items [e.Position]);
+		}
+	}
+
+	/// <summary>
+	/// Base of the places lists (GenericContents, GenericLastContents, VedetteFragment): a tap opens
+	/// ContentDetails.
+	/// </summary>
+	public abstract class ContentsListFragment : PagedListFragment<Contenu>
+	{
+		protected override BaseAdapter NewAdapter (List<Contenu> contenus)
+		{
+			return new ContentAdapter (context, contenus);
+		}
+
+		protected override void OnItemClick (Contenu contenu)
+		{
+			string contenuJson = JsonConvert.SerializeObject (contenu);
 			Intent intent = new Intent (context, typeof(ContentDetails));
 			intent.PutExtra ("contenu", contenuJson);
 			context.StartActivity (intent);

@@ -1,10 +1,7 @@
-using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
-using Android.App;
 using Android.Content;
-using Android.OS;
-using Android.Support.V4.Widget;
 using Android.Views;
 using Android.Widget;
 
@@ -14,125 +11,42 @@ namespace MivaTec
 	/// The user's notifications in pages of AppParams.TAILLE_LISTE, fetched again on resume when
 	/// AppParams.updateNotificationPage is set. A tap opens the place or the event it is about.
 	/// </summary>
-	public class NotificationsFragment : Fragment
+	public class NotificationsFragment : PagedListFragment<Notif>
 	{
 		User user;
-		List<Notif> notifs;
-		Context context;
-		ListView listView;
-		SwipeRefreshLayout swipeRefresh;
-		TGProgressDialog progressDialog;
-		int offset;
-		bool isLoading;
-		bool isTotalReached;
 
-		/// <summary>
-		/// Like StatsFragments, it is built in code with the user (no parameterless constructor).
-		/// </summary>
 		public NotificationsFragment (User user)
 		{
 			this.user = user;
 		}
 
-		public override void OnCreate (Bundle savedInstanceState)
-		{
-			base.OnCreate (savedInstanceState);
-			context = Activity;
-			progressDialog = TGProgressDialog.ctor (context, "Chargement...");
+		/// <summary>
+		/// A push about a creation or an update sets updateNotificationPage: the list is then
+		/// fetched again when shown.
+		/// </summary>
+		protected override bool ReloadOnResume {
+			get { return AppParams.updateNotificationPage; }
 		}
 
-		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+		protected override async Task<List<Notif>> GetContents (int offset)
 		{
-			View rootView = inflater.Inflate (Resource.Layout.ContentList, container, false);
-			listView = rootView.FindViewById<ListView> (Resource.Id.listview);
-			listView.ItemClick += OnItemClick;
-			listView.ScrollStateChanged += OnScrollStateChanged;
-			swipeRefresh = rootView.FindViewById<SwipeRefreshLayout> (Resource.Id.swipeRefreshLayout);
-			swipeRefresh.Refresh += OnRefresh;
-			return rootView;
+			List<Notif> notifs = await UserControl.GetUserNotifications (user.Id, offset);
+			// Cleared only after a fetch that succeeds, so a failed one is tried again on the next
+			// resume.
+			AppParams.updateNotificationPage = false;
+			return notifs;
 		}
 
-		public override void OnResume ()
+		protected override BaseAdapter NewAdapter (List<Notif> notifs)
 		{
-			base.OnResume ();
-			HandleNotifs (AppParams.updateNotificationPage);
-		}
-
-		void OnRefresh (object sender, EventArgs e)
-		{
-			swipeRefresh.Refreshing = false;
-			HandleNotifs (true);
-		}
-
-		void OnScrollStateChanged (object sender, AbsListView.ScrollStateChangedEventArgs e)
-		{
-			if (listView.Adapter != null && listView.LastVisiblePosition == listView.Adapter.Count - 1 && !isLoading && !isTotalReached) {
-				HandleNextNotifs ();
-			}
-		}
-
-		async void HandleNotifs (bool isRefresh)
-		{
-			try {
-				if (notifs == null || isRefresh) {
-					isLoading = true;
-					offset = 0;
-					progressDialog.Show ();
-					notifs = await UserControl.GetUserNotifications (user.Id, 0);
-					// Cleared only after a fetch that succeeds, so a failed one is tried again on
-					// the next resume.
-					AppParams.updateNotificationPage = false;
-					isTotalReached = notifs.Count < AppParams.TAILLE_LISTE;
-					progressDialog.Dismiss ();
-					isLoading = false;
-				}
-
-				FillNotifs (isRefresh);
-			} catch (Exception e) {
-				isLoading = false;
-				string msg = Utils.HandleExceptionMessage (e);
-				progressDialog.Dismiss ();
-				new AlertDialog.Builder (context).SetMessage (msg).Show ();
-			}
-		}
-
-		async void HandleNextNotifs ()
-		{
-			try {
-				isLoading = true;
-				offset += AppParams.TAILLE_LISTE;
-				progressDialog.Show ();
-				List<Notif> moreNotifs = await UserControl.GetUserNotifications (user.Id, offset);
-				if (moreNotifs.Count < AppParams.TAILLE_LISTE) {
-					isTotalReached = true;
-				}
-				notifs.AddRange (moreNotifs);
-				progressDialog.Dismiss ();
-				FillNotifs (false);
-				isLoading = false;
-			} catch (Exception e) {
-				isLoading = false;
-				string msg = Utils.HandleExceptionMessage (e);
-				progressDialog.Dismiss ();
-				new AlertDialog.Builder (context).SetMessage (msg).Show ();
-			}
-		}
-
-		void FillNotifs (bool isRefresh)
-		{
-			if (listView.Adapter == null || isRefresh) {
-				listView.Adapter = new NotificationAdapter (context, notifs);
-			} else {
-				((NotificationAdapter)listView.Adapter).NotifyDataSetChanged ();
-			}
+			return new NotificationAdapter (context, notifs);
 		}
 
 		/// <summary>
 		/// The detail screens fetch the item from the id given as a string extra.
 		/// </summary>
-		void OnItemClick (object sender, AdapterView.ItemClickEventArgs e)
+		protected override void OnItemClick (Notif notif)
 		{
-			Notif notif = ((NotificationAdapter)listView.Adapter).GetNotif (e.Position);
 			if (notif.Type == AppParams.NotificationType.EVENT_DETAILS && notif.EventId > 0) {
 				Intent intent = new Intent (context, typeof(EventDetails));
 				intent.PutExtra ("eventId", notif.EventId.ToString ());
