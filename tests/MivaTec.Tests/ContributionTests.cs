@@ -274,7 +274,7 @@ namespace MivaTec.Tests
 				Alert (d, "Tu n'a pas rempli de valeur pour l'ajout");
 				d.Run ("check checkUpdate", "tap updateButton");
 				Alert (d, "Tu n'a pas rempli de nouvelle valeur pour la modification");
-				Assert.Empty (server.Data.Proposals.Where (x => x.UserId == 1));
+				Assert.DoesNotContain (server.Data.Proposals, x => x.UserId == 1);
 
 				d.Run ("check checkAdd", "pick spinnerAdd \"Photo\"", "tap photoButton", "tap \"Prendre une photo\"", "answer camera " + Photo (d, 800, 600));
 				Assert.Matches ("#editAddPhoto \"photo_[0-9a-f-]{36}\\.jpg\"", d.Run ("screen"));

@@ -61,7 +61,7 @@ namespace MivaTec.Tests
 			Assert.Equal (buttons.Contains ('O'), screen.Contains ("#menuOtherButton"));
 			Assert.Equal (buttons.Contains ('S'), screen.Contains ("#menuSearchBtn"));
 			Assert.Equal (buttons.Contains ('A'), screen.Contains ("#menuAddButton"));
-			Assert.False (screen.Contains ("#menuLogoutButton"));
+			Assert.DoesNotContain ("#menuLogoutButton", screen);
 		}
 
 		[Fact]
