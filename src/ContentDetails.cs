@@ -460,10 +460,7 @@ namespace MivaTec
             detailsLAL = FindViewById<LinearLayout>(Resource.Id.lastAvisLayout);
             photoPrincipale = FindViewById<LinearLayout>(Resource.Id.photo_principale_lay);
             detailsUserImage = FindViewById<ImageView>(Resource.Id.detailsUserImage);
-            // detailsLNote and tv_note are bound to the same resource id, so the latest-review
-            // stars and the average stars refer to the same view when only one matching view
-            // exists in the layout.
-            detailsLNote = FindViewById<ImageView>(Resource.Id.detailsNote);
+            detailsLNote = FindViewById<ImageView>(Resource.Id.detailsLNote);
             detailsLAvis = FindViewById<TextView>(Resource.Id.detailsAvis);
             detailsUserLogin = FindViewById<TextView>(Resource.Id.detailsUserLogin);
             detailsNoteDate = FindViewById<TextView>(Resource.Id.detailsNoteDate);
@@ -516,10 +513,7 @@ namespace MivaTec
                 // At 11 entries, one entry with the oldest time is removed.
                 if(lastSeendDic.Count > 10)
                 {
-                    // The ordering uses the calendar Date, but the match below compares the full
-                    // DateTime. The removed entry is the first one whose exact time equals the
-                    // full value of the earliest-dated entry.
-                    DateTime minDate = lastSeendDic.Values.OrderBy(v => v.Date).First();
+                    DateTime minDate = lastSeendDic.Values.OrderBy(v => v).First();
                     int idMin = lastSeendDic.Where(s => s.Value == minDate).Select(q => q.Key).First();
                     lastSeendDic.Remove(idMin);
                 }

@@ -653,7 +653,7 @@ namespace MivaTec
 					mFragmentStack.Push(fragment);
 				} else {
 					fragment = frag;
-					mFragmentStack = new Stack<Fragment>(mFragmentStack.Where (f => f != frag));
+					mFragmentStack = new Stack<Fragment>(mFragmentStack.Where (f => f != frag).Reverse ());
 					mFragmentStack.Push(fragment);
 				}
 
@@ -737,7 +737,7 @@ namespace MivaTec
 				CreateNavigationItems ();
 				mDrawerList.Adapter = new NavigationDrawerAdapter (this, Resource.Layout.navigation_drawer_row, navigationDrawerItems);
 				SelectItem (0);
-				mFragmentStack = new Stack<Fragment> (mFragmentStack.Where (f => f != frag));
+				mFragmentStack = new Stack<Fragment> (mFragmentStack.Where (f => f != frag).Reverse ());
 				Toast.MakeText (this, "Tu a été déconnecté(e)", ToastLength.Long).Show ();
 			}
 		}
@@ -830,7 +830,7 @@ namespace MivaTec
 			CreateNavigationItems ();
 			mDrawerList.Adapter = new NavigationDrawerAdapter (this, Resource.Layout.navigation_drawer_row, navigationDrawerItems);
 			SelectItem (0);
-			mFragmentStack = new Stack<Fragment> (mFragmentStack.Where (f => f != frag));
+			mFragmentStack = new Stack<Fragment> (mFragmentStack.Where (f => f != frag).Reverse ());
 		}
 
 		public void Dialog(string message)

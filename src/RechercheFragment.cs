@@ -390,14 +390,13 @@ namespace MivaTec
         {
             string word = searchText.Text;
             string cat = (string)spinnerCategory.SelectedItem;
-            string subCat = (string)spinnerSubCategory.SelectedItem;
-            string subCat2 = (string)spinnerSubCategory2.SelectedItem;
+            string subCat = (string)spinnerSubCategory.SelectedItem ?? "Toutes les sous-catégories";
+            string subCat2 = (string)spinnerSubCategory2.SelectedItem ?? "Toutes les sous-catégories";
             string quartier = (string)spinnerQuartier.SelectedItem;
             string prix = (string)spinnerPrice.SelectedItem;
             if (!string.IsNullOrEmpty(word) && cat != "Tous les contenus")
             {
-                // A hidden sub-category spinner gives null, and null is not equal to the "all"
-                // label, so this test also passes when that level is absent.
+                // A sub-category spinner without an adapter gives null, read above as "all".
                 if (quartier != "Tous les quartiers" || subCat != "Toutes les sous-catégories" || subCat2 != "Toutes les sous-catégories")
                 {
                     return true;

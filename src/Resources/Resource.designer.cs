@@ -366,6 +366,7 @@ namespace MivaTec
 			public const int userPoints = 0x7f05011d;
 			public const int viewpager = 0x7f05011e;
 			public const int webImage = 0x7f05011f;
+			public const int detailsLNote = 0x7f050120;
 		}
 
 		public partial class Layout

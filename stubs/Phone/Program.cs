@@ -1,5 +1,5 @@
 // The headless phone that stands in for an Android device: it loads MivaTec, launches its
-// MainLauncher activity, reads the commands of ../shared/DESIGN.md on stdin, one a line, and
+// MainLauncher activity, reads the commands of README.md on stdin, one a line, and
 // prints the screen for `screen` and `expect`. `--data DIR` keeps the phone's data folder.
 using System;
 using StandIn;

@@ -41,11 +41,18 @@ namespace MivaTec.Tests
 		[Fact]
 		public void SignInFromTheDrawerAndTheNextStartRefreshesTheUser ()
 		{
-			using (var d = Home (Device.Started ())) {
+			using (var d = Device.Started ()) {
+				d.Expect ("Les + récents", 30);
+				d.Run ("tap menuButton", "item left_drawer 3", "tap menuButton", "item left_drawer 4", "tap menuButton", "item left_drawer 1");
 				d.Run ("type login_view_login kofi.mensah@mail.example", "type login_view_pwd akwaba2026", "tap login_view_login_button");
 				d.Expect ("Le login et/ou le mot de passe sont incorrects");
 				d.Run ("back", "type login_view_pwd Akwaba2026", "tap login_view_login_button");
 				d.Expect ("\"Accueil\"");
+				// Back leaves the sign-in screen out and goes down the screens opened before it.
+				d.Run ("back");
+				d.Expect ("textview_title \"Shopping\"");
+				d.Run ("back");
+				d.Expect ("textview_title \"Restauration\"");
 				Assert.Contains ("\"Home\"", d.Run ("tap menuButton", "screen"));
 
 				d.Phone.Dispose ();

@@ -123,9 +123,10 @@ namespace MivaTec.Tests
 				Assert.Contains ("#tabs [Auberges] | Hôtels | Résidences meublées", sejour);
 				d.Run ("tab 1");
 				d.Expect ("Hôtel du Golfe");
-				var filters = d.Run ("tap menuOtherButton", "screen");
+				// The quartiers are read in the background.
+				d.Run ("tap menuOtherButton");
+				var filters = d.Expect ("#filterQuartier \"Tous les quartiers\"");
 				Assert.Contains ("#filterPrice \"Tous les prix\"", filters);
-				Assert.Contains ("#filterQuartier \"Tous les quartiers\"", filters);
 				d.Run ("tap menuSearchBtn", "tap btnOptions");
 				var search = d.Expect ("#spinnerSubCategory \"Hôtels\"");
 				Assert.Contains ("#spinnerCategory \"Séjour\"", search);
@@ -138,7 +139,9 @@ namespace MivaTec.Tests
 			using (var d = Home ()) {
 				Assert.Contains ("[Coiffure] | Esthétique | Spa & Massage", Drawer (d, 2, "Salon Belle Tresse"));
 				Assert.Equal (new [] { "Barbier du Boulevard", "Salon Belle Tresse" }, Titles (Settled (d)));
-				d.Run ("tap menuOtherButton", "pick filterSubCategory \"Barbier\"");
+				d.Run ("tap menuOtherButton");
+				d.Expect ("#filterQuartier \"Tous les quartiers\"");
+				d.Run ("pick filterSubCategory \"Barbier\"");
 				Assert.Equal (new [] { "Barbier du Boulevard" }, Titles (Settled (d)));
 				d.Run ("pick filterSubCategory \"Toutes les sous-catégories\"");
 				Settled (d);
@@ -203,9 +206,13 @@ namespace MivaTec.Tests
 				Drawer (d, 8, "searchText");
 				d.Run ("tap btnOptions");
 				d.Expect ("Tous les contenus");
+				d.Expect ("Tous les quartiers");
 				d.Run ("tap btnSearch");
 				d.Expect ("Ta recherche n'est pas assez précise");
-				d.Run ("back", "type searchText cuisine", "pick spinnerCategory \"Restauration\"", "pick spinnerQuartier \"Bè\"", "tap btnSearch");
+				// A keyword with the category alone is refused; with a quartier it searches.
+				d.Run ("back", "type searchText cuisine", "pick spinnerCategory \"Restauration\"", "tap btnSearch");
+				d.Expect ("Ta recherche n'est pas assez précise");
+				d.Run ("back", "pick spinnerQuartier \"Bè\"", "tap btnSearch");
 				Assert.Equal (new [] { "Chez Tante Ablavi" }, Titles (d.Expect ("Chez Tante Ablavi")));
 				d.Run ("tap btnOptions", "pick spinnerQuartier \"Agoè\"", "tap btnSearch");
 				d.Expect ("Aucun contenu ne correspond à ta recherche");
@@ -249,6 +256,10 @@ namespace MivaTec.Tests
 				s = d.Run ("screen");
 				Assert.Contains ("toast: \"L'établissement a été retiré de vos favoris\"", s);
 				Assert.DoesNotContain ("#favoriLayout", s);
+
+				// Le Patio averages 4 stars (3.5); its latest review gives 3.
+				d.Run ("back", "item listview 2");
+				Assert.Contains ("#detailsNote [listeq]", d.Expect ("#detailsLNote [listetr]"));
 			}
 		}
 
@@ -316,6 +327,19 @@ namespace MivaTec.Tests
 				var s = Drawer (d, 12, "Le Patio");
 				Assert.DoesNotContain ("Aucun établissement consulté", s);
 				Assert.Equal (new [] { "Le Patio" }, Titles (s));
+
+				// At 11 places the one viewed longest ago leaves, even on the same day.
+				var seen = new Dictionary<int, DateTime> { { 2, DateTime.Now } };
+				foreach (var id in new [] { 3, 4, 5, 6, 8, 9, 11, 12 })
+					seen [id] = DateTime.Now.AddTicks (-id);
+				seen [10] = DateTime.Today;
+				Utils.SaveSetting ("lastSeen", JsonConvert.SerializeObject (seen));
+				Drawer (d, 0, "Chez Tante Ablavi");
+				d.Run ("item listview 0");
+				d.Expect ("#detailsTitleText \"Chez Tante Ablavi\"");
+				d.Run ("back");
+				var kept = JsonConvert.DeserializeObject<Dictionary<int, DateTime>> (Utils.GetSetting ("lastSeen")).Keys;
+				Assert.Equal (new [] { 1, 2, 3, 4, 5, 6, 8, 9, 11, 12 }, kept.OrderBy (k => k));
 			}
 		}
 

@@ -30,11 +30,16 @@ namespace MivaTec.Tests
 			return Dismiss (d);
 		}
 
+		/// <summary>Closes the dialogs that the screen's loads bring as they fail in the background,
+		/// until none has come for a second.</summary>
 		static string Dismiss (Device d)
 		{
-			string screen;
-			while ((screen = d.Run ("wait 500", "screen")).Contains ("dialog:"))
-				d.Run ("back");
+			string screen = "";
+			for (int quiet = 0; quiet < 2; quiet++)
+				if ((screen = d.Run ("wait 500", "screen")).Contains ("dialog:")) {
+					d.Run ("back");
+					quiet = -1;
+				}
 			return screen;
 		}
 
@@ -70,7 +75,9 @@ namespace MivaTec.Tests
 			using (var d = MainOffline ()) {
 				foreach (var s in screens)
 					AssertButtons (Open (d, s.row, s.title), s.buttons);
-				foreach (var s in screens.Reverse ().Skip (1).Append ((row: 0, title: "Accueil", buttons: "SA"))) {
+				// Restauration chosen again leaves its place for the top; the others keep their order.
+				AssertButtons (Open (d, 3, "Restauration"), "OSA");
+				foreach (var s in screens.Reverse ().Where (s => s.row != 3).Append ((row: 0, title: "Accueil", buttons: "SA"))) {
 					Dismiss (d);
 					d.Run ("back");
 					d.Expect ("textview_title \"" + s.title + "\"");

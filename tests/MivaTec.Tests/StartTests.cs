@@ -22,16 +22,18 @@ namespace MivaTec.Tests
 			using (var d = Device.Started ()) {
 				var pub = d.Expect ("SplashPubActivity");
 				Assert.Contains ("RelativeLayout #PubLayout", pub);
-				var home = d.Expect ("[En vedette] | Les + récents | Les mieux notés");
+				// The featured list loads in the background after the tabs show.
+				var home = d.Expect ("\"Chez Tante Ablavi\"");
 				Assert.StartsWith ("MainActivity", home);
-				Assert.Contains ("\"Chez Tante Ablavi\"", home);
+				Assert.Contains ("[En vedette] | Les + récents | Les mieux notés", home);
 				var categories = JsonConvert.DeserializeObject<List<Rubrique>> (Utils.GetSetting ("categories"));
 				Assert.Equal (new [] { 1, 2, 3, 4, 5, 6 }, categories.Where (c => c.IsUltimate).Select (c => c.Id).OrderBy (i => i));
 				Assert.Contains ("Tokoin", Utils.GetSetting ("quartiers"));
 				d.Run ("tab 1");
-				Assert.Contains ("row 0:\n                ImageView #contImage [bitmap 400x300]\n                TextView #cont_titre \"Ciné Lumière\"", d.Expect ("Ciné Lumière"));
+				// The row's photo is downloaded after its text shows.
+				d.Expect ("row 0:\n                ImageView #contImage [bitmap 400x300]\n                TextView #cont_titre \"Ciné Lumière\"");
 				d.Run ("tab 2");
-				Assert.Contains ("[etoile5]", d.Expect ("Les + récents | [Les mieux notés]"));
+				Assert.Contains ("Les + récents | [Les mieux notés]", d.Expect ("[etoile5]"));
 			}
 		}
 

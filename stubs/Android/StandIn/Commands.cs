@@ -1,4 +1,4 @@
-// The headless phone's screen (plain text) and its commands, as ../shared/DESIGN.md lists them.
+// The headless phone's screen (plain text) and its commands, as README.md lists them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,6 +1,6 @@
 // The headless phone: it loads the app, launches its MainLauncher activity, keeps the back stack,
 // dialogs, toasts, notifications and what was sent outside the app, and runs the commands of
-// ../shared/DESIGN.md (also as a C# API for the tests), printing the screen as plain text.
+// README.md (also as a C# API for the tests), printing the screen as plain text.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
