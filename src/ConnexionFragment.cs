@@ -331,29 +331,37 @@ namespace MivaTec
 
 			if (login.Text != string.Empty && mdp.Text != string.Empty ) {
 
-				var user = await UserControl.ConnectUser( context ,login.Text, mdp.Text );
+				try{
+
+					var user = await UserControl.ConnectUser( context ,login.Text, mdp.Text );
 
 
-				if (user != null) {
+					if (user != null) {
 
 
-					string userJson = JsonConvert.SerializeObject(user);
+						string userJson = JsonConvert.SerializeObject(user);
 
-					Utils.SaveSetting("user", userJson);
+						Utils.SaveSetting("user", userJson);
 
 
-					HideKeyboard();
+						HideKeyboard();
 
-					mainActivity.Connect();
+						mainActivity.Connect();
 
-				}else{
+					}else{
 
-					mainActivity.Dialog("Le login et/ou le mot de passe sont incorrects");
+						mainActivity.Dialog("Le login et/ou le mot de passe sont incorrects");
 
+						connect.Enabled = true;
+
+					}			
+
+				}catch(Exception ex){
+
+					mainActivity.Dialog(Utils.HandleExceptionMessage(ex));
 					connect.Enabled = true;
 
-				}			
-
+				}
 
 			}else{
 
@@ -382,27 +390,37 @@ namespace MivaTec
 
 							var deviceid = Utils.GetSetting("deviceid");
 
-							var user = await UserControl.CreateUser( newLogin.Text, mail.Text, newMdp.Text, isFacebookRegistration, deviceid );
+							try{
 
-							if (user != null) {
+								var user = await UserControl.CreateUser( newLogin.Text, mail.Text, newMdp.Text, isFacebookRegistration, deviceid );
 
-								string userJson = JsonConvert.SerializeObject(user);
+								if (user != null) {
 
-								Utils.SaveSetting("user", userJson);
+									string userJson = JsonConvert.SerializeObject(user);
+
+									Utils.SaveSetting("user", userJson);
 
 
-								mainActivity.Connect();
+									mainActivity.Connect();
 
-							}else{
-								mainActivity.Dialog("Le login et/ou l'adresse mail sont déjà utilisés pour un compte existant");
+								}else{
+									mainActivity.Dialog("Le login et/ou l'adresse mail sont déjà utilisés pour un compte existant");
 
-								newLogin.Text = string.Empty;
-								mail.Text = string.Empty;
-								newMdp.Text = string.Empty;
-								newMdp2.Text = string.Empty;
+									newLogin.Text = string.Empty;
+									mail.Text = string.Empty;
+									newMdp.Text = string.Empty;
+									newMdp2.Text = string.Empty;
 
+									create.Enabled = true;
+
+									isFacebookRegistration = false;
+
+								}
+
+							}catch(Exception ex){
+
+								mainActivity.Dialog(Utils.HandleExceptionMessage(ex));
 								create.Enabled = true;
-
 								isFacebookRegistration = false;
 
 							}

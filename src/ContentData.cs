@@ -18,7 +18,7 @@ namespace MivaTec
         {
             var httpClient = new HttpClient();
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
         }
@@ -27,7 +27,7 @@ namespace MivaTec
         {
             var httpClient = new HttpClient();
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -43,7 +43,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("category_id", categoryId.ToString())
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -79,7 +79,7 @@ namespace MivaTec
                 values.Add(new KeyValuePair<string, string>("quartier_id", quartier.ToString()));
             }
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -124,7 +124,7 @@ namespace MivaTec
                 values.Add(new KeyValuePair<string, string>("keyWords", keyWords));
             }
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -146,7 +146,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("user_location", user_Location)
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -169,7 +169,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("user_location", user_Location)
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -192,7 +192,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("user_location", user_Location)
             };
             
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -211,7 +211,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("offset", tailleListe)
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -227,7 +227,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("content_id", contentId.ToString())
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -242,7 +242,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("cmd", "getAllCategories")
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -261,7 +261,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("comment", comment)
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
         }
@@ -275,7 +275,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("content_id", contentId.ToString())
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
         }
@@ -289,7 +289,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("event_id", eventId.ToString())
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
         }
@@ -321,12 +321,12 @@ namespace MivaTec
                 formData.Add(new StringContent(ct), "content");
                 formData.Add(byteContent, "file", photoName);
 
-                HttpResponseMessage response2 = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", formData);
+                HttpResponseMessage response2 = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", formData);
 
                 response2.EnsureSuccessStatusCode();
             } else 
             {
-                HttpResponseMessage response1 = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+                HttpResponseMessage response1 = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
                 response1.EnsureSuccessStatusCode();
             }
@@ -363,13 +363,13 @@ namespace MivaTec
                 formData.Add(new StringContent(newValue), "new_value");
                 formData.Add(byteContent, "file", photoName);
 
-                HttpResponseMessage response2 = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", formData);
+                HttpResponseMessage response2 = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", formData);
 
                 response2.EnsureSuccessStatusCode();
             }
             else
             {
-                HttpResponseMessage response1 = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+                HttpResponseMessage response1 = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
                 response1.EnsureSuccessStatusCode();
             }
@@ -383,7 +383,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("cmd", "getAllFirstContent")
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -408,7 +408,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("user_location", user_Location)
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -433,7 +433,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("user_location", user_Location)
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -452,7 +452,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("offset", tailleListe)
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -472,7 +472,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("offset", tailleListe)
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -487,7 +487,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("cmd", "getNextEvents")
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -503,7 +503,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("event_id", eventId.ToString())
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -518,7 +518,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("cmd", "getPoints")
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 
@@ -533,7 +533,7 @@ namespace MivaTec
                 new KeyValuePair<string, string>("cmd", "getSplashPub")
             };
 
-            HttpResponseMessage response = await httpClient.PostAsync("http://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
+            HttpResponseMessage response = await httpClient.PostAsync("https://www.api-server.example/MivaTec_api/api/api.php", new FormUrlEncodedContent(values));
 
             response.EnsureSuccessStatusCode();
 

@@ -85,6 +85,7 @@ namespace MivaTec
         bool isPaused;
         bool isLoaded;
         TGProgressDialog progressDialog;
+        LoaderTarget target;
 
         protected override void OnCreate (Bundle bundle)
         {
@@ -116,7 +117,12 @@ namespace MivaTec
             {
                 LoadMarks();                      
             }
-            HandleLastSeen();
+            // While FillContent still waits for the server there is no place to note yet; it
+            // notes it itself once read.
+            if (contenu != null)
+            {
+                HandleLastSeen();
+            }
             isPaused = false;
         }
 
@@ -140,8 +146,9 @@ namespace MivaTec
                     // Falls back to the category icon when the content has no main photo. The
                     // outer test guarantees at least one of the two is non-empty.
                     string Image = !string.IsNullOrEmpty(contenu.PhotoPrincipale) ? contenu.PhotoPrincipale : contenu.Rubrique.Icon;
-                    // A new target is created on each call and handed straight to Picasso.
-                    LoaderTarget target = new LoaderTarget(photoPrincipale);
+                    // A new target is created on each call; the field keeps it alive, as Picasso
+                    // holds its targets only weakly.
+                    target = new LoaderTarget(photoPrincipale);
                     Picasso.With(this).Load(Image).Resize(photoPrincipale.Width, photoPrincipale.Height).CenterCrop().Into(target);
                 }
             }
@@ -365,15 +372,13 @@ namespace MivaTec
                     string start = t.Start.Hours.ToString();
                     string end = t.End.Hours.ToString();
 
-                    string startMinute = t.Start.Minutes.ToString();
-                    // Only zero gets padded. Minutes 1 to 9 print as one digit, so 8:05 shows as
-                    // "8h5".
+                    string startMinute = t.Start.Minutes.ToString("00");
                     if(t.Start.Minutes == 0)
                     {
                         startMinute = "00";
                     }
 
-                    string endMinute = t.End.Minutes.ToString();
+                    string endMinute = t.End.Minutes.ToString("00");
                     if(t.End.Minutes == 0)
                     {
                         endMinute = "00";
@@ -542,6 +547,11 @@ namespace MivaTec
 
             ImageView imageView = (ImageView) sender;
             Drawable image = imageView.Drawable;
+            // A thumbnail whose image has not come (yet) has no size to follow.
+            if(image == null)
+            {
+                return;
+            }
             // The tag is passed through Html.FromHtml so HTML entities in URLs from the server
             // (such as &amp;) become plain characters before loading.
             string path = Android.Text.Html.FromHtml(imageView.Tag.ToString()).ToString();
@@ -1254,21 +1264,31 @@ namespace MivaTec
         /// </summary>
         async void AddView()
         {
-            string jsonViews = Utils.GetSetting("contentsViews");
-            if(string.IsNullOrEmpty(jsonViews))
+            try
             {
-                string save = JsonConvert.SerializeObject(new Dictionary<int, DateTime>{{contentId, DateTime.UtcNow}});
-                Utils.SaveSetting("contentsViews", save);
-                await ContentControl.AddContentView(contentId);
-            }
-            else
-            {
-                Dictionary<int, DateTime> views = JsonConvert.DeserializeObject<Dictionary<int, DateTime>>(jsonViews);
-                if(views.ContainsKey(contentId))
+                string jsonViews = Utils.GetSetting("contentsViews");
+                if(string.IsNullOrEmpty(jsonViews))
                 {
-                    // TotalDays >= 1 means a full 24 hours, not a calendar day. Example: views at
-                    // 23:00 and at 08:00 the next day send only the first report.
-                    if((DateTime.UtcNow - views[contentId]).TotalDays >= 1)
+                    string save = JsonConvert.SerializeObject(new Dictionary<int, DateTime>{{contentId, DateTime.UtcNow}});
+                    Utils.SaveSetting("contentsViews", save);
+                    await ContentControl.AddContentView(contentId);
+                }
+                else
+                {
+                    Dictionary<int, DateTime> views = JsonConvert.DeserializeObject<Dictionary<int, DateTime>>(jsonViews);
+                    if(views.ContainsKey(contentId))
+                    {
+                        // TotalDays >= 1 means a full 24 hours, not a calendar day. Example: views at
+                        // 23:00 and at 08:00 the next day send only the first report.
+                        if((DateTime.UtcNow - views[contentId]).TotalDays >= 1)
+                        {
+                            views[contentId] = DateTime.UtcNow;
+                            string save = JsonConvert.SerializeObject(views);
+                            Utils.SaveSetting("contentsViews", save);
+                            await ContentControl.AddContentView(contentId);
+                        }
+                    }
+                    else
                     {
                         views[contentId] = DateTime.UtcNow;
                         string save = JsonConvert.SerializeObject(views);
@@ -1276,13 +1296,11 @@ namespace MivaTec
                         await ContentControl.AddContentView(contentId);
                     }
                 }
-                else
-                {
-                    views[contentId] = DateTime.UtcNow;
-                    string save = JsonConvert.SerializeObject(views);
-                    Utils.SaveSetting("contentsViews", save);
-                    await ContentControl.AddContentView(contentId);
-                }
+            }
+            catch (Exception)
+            {
+                // The view count is the server's alone: a report that cannot be sent is not the
+                // user's concern.
             }
         }
 

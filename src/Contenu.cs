@@ -46,7 +46,8 @@ namespace MivaTec {
 				}
 				var now = DateTime.Now;
 				var nowTime = now.ToUniversalTime().TimeOfDay;
-				var nowDay = now.DayOfWeek;
+				// Lomé's hours are in UTC, so the day is UTC's too.
+				var nowDay = now.ToUniversalTime().DayOfWeek;
 				var quantityInTime = (from p in Horaires
 									  where p.Start <= nowTime &&
 									  p.End > nowTime &&

@@ -110,8 +110,8 @@ namespace MivaTec
                 holder.tv_date.Text = "Le " + ev.Start.ToShortDateString() + " à " + ev.Start.ToShortTimeString();
 
                 // Shows at most 50 characters followed by "...", so a 120-character description is
-                // shown as 53 characters. A null Description throws here.
-                if (ev.Description.Length > 50)
+                // shown as 53 characters. An event without a description shows none.
+                if (ev.Description != null && ev.Description.Length > 50)
                 {
                     holder.tv_description.Text = ev.Description.Substring(0, 50) + "...";
                 }

@@ -38,6 +38,7 @@ namespace MivaTec
         private Dialog dialog;
         LinearLayout shareSms, shareMail, shareFb, shareWhatsapp, shareGp;
         private bool isLoaded;
+        private LoaderTarget target;
         TGProgressDialog progressDialog;
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -78,9 +79,9 @@ namespace MivaTec
                 isLoaded = true;
                 var url = evmt.Image;
 
-                // Picasso keeps only a weak reference to a target, so if this LoaderTarget is
-                // collected before the download ends, the background is never set.
-                LoaderTarget target = new LoaderTarget(photoPrincipale);
+                // Picasso keeps only a weak reference to a target, so the field keeps this
+                // LoaderTarget alive until the download ends.
+                target = new LoaderTarget(photoPrincipale);
                 Picasso.With(this).Load(url).Resize(photoPrincipale.Width, photoPrincipale.Height).CenterCrop().Into(target);
             }
         }
@@ -266,12 +267,12 @@ namespace MivaTec
         }
 
         /// <summary>
-        /// Does nothing when SiteWeb is empty. The chooser lets the user pick the app that opens
-        /// the URL.
+        /// Does nothing when the event could not be read or SiteWeb is empty. The chooser lets the
+        /// user pick the app that opens the URL.
         /// </summary>
         private void OnSiteClick(object sender, EventArgs e)
         {
-            if (!string.IsNullOrEmpty(evmt.SiteWeb))
+            if (evmt != null && !string.IsNullOrEmpty(evmt.SiteWeb))
             {
                 var uri = Android.Net.Uri.Parse(evmt.SiteWeb);
                 var intent = new Intent(Intent.ActionView);
@@ -329,7 +330,7 @@ namespace MivaTec
             // identical to the titles in Resource.Menu.popup.
             if (msg == "Ajouter à l'agenda")
                 OnAddCalendar();
-            else if (msg == "Partager")
+            else if (msg == "Partager" && evmt != null)
                 OnShare();
         }
         private void OnShare()
@@ -460,6 +461,7 @@ namespace MivaTec
                             break;
                         }
                     }
+                    oldevents.Close();
 
                     if (!updated)
                     {
@@ -472,10 +474,10 @@ namespace MivaTec
 
                         eventValues.Put(CalendarContract.Events.InterfaceConsts.Dtstart, Utils.GetDateTimeMS(startYear, startMonth, startDay, startHour, startMinute));
                         eventValues.Put(CalendarContract.Events.InterfaceConsts.Dtend, Utils.GetDateTimeMS(endYear, endMonth, endDay, endHour, endMinute));
-                        // Both time zone columns get systemZone.ToString(), the same zone used to
+                        // Both time zone columns get the id of systemZone, the same zone used to
                         // convert start and end.
-                        eventValues.Put(CalendarContract.Events.InterfaceConsts.EventTimezone, systemZone.ToString());
-                        eventValues.Put(CalendarContract.Events.InterfaceConsts.EventEndTimezone, systemZone.ToString());
+                        eventValues.Put(CalendarContract.Events.InterfaceConsts.EventTimezone, systemZone.Id);
+                        eventValues.Put(CalendarContract.Events.InterfaceConsts.EventEndTimezone, systemZone.Id);
 
                         // add to the calendar
                         ContentResolver.Insert(Android.Provider.CalendarContract.Events.ContentUri, eventValues);
@@ -554,7 +556,7 @@ namespace MivaTec
             if ((evmt.End - evmt.Start).TotalDays < 2)
                 shareBody = shareBody + "\nDate : " + Utils.UpperCaseFirst(evmt.Start.ToLongDateString()) + " de " + evmt.Start.ToShortTimeString() + " à " + evmt.End.ToShortTimeString();
             else
-                shareBody = shareBody + "\nDates : " + Utils.UpperCaseFirst(evmt.Start.ToLongDateString()) + " à Au " + evmt.End.ToLongDateString() + " à " + evmt.End.ToShortTimeString();
+                shareBody = shareBody + "\nDates : Du " + Utils.UpperCaseFirst(evmt.Start.ToLongDateString()) + " à " + evmt.Start.ToShortTimeString() + " au " + evmt.End.ToLongDateString() + " à " + evmt.End.ToShortTimeString();
 
             shareBody += "\n\nPartagé via l'application Android Olayi";
 
@@ -682,28 +684,40 @@ namespace MivaTec
         /// </summary>
         private async void AddView()
         {
-            var jsonViews = Utils.GetSetting("eventsViews");
-            // The first view ever writes a new dictionary holding just this event, because nothing
-            // is stored yet to deserialize and extend.
-            if (string.IsNullOrEmpty(jsonViews))
+            try
             {
-                var dic = new Dictionary<int, DateTime> { { evmt.Id, DateTime.UtcNow } };
-
-                var json = JsonConvert.SerializeObject(dic);
-                Utils.SaveSetting("eventsViews", json);
-
-                await ContentControl.AddEventView(evmt.Id);
-            }
-            else
-            {
-                var views = JsonConvert.DeserializeObject<Dictionary<int, DateTime>>(jsonViews);
-                if (views.ContainsKey(evmt.Id))
+                var jsonViews = Utils.GetSetting("eventsViews");
+                // The first view ever writes a new dictionary holding just this event, because nothing
+                // is stored yet to deserialize and extend.
+                if (string.IsNullOrEmpty(jsonViews))
                 {
-                    // TotalDays >= 1 measures elapsed time, not a calendar day, so views at 23:00
-                    // and 01:00 the next day count only once.
-                    if ((DateTime.UtcNow - views[evmt.Id]).TotalDays >= 1)
+                    var dic = new Dictionary<int, DateTime> { { evmt.Id, DateTime.UtcNow } };
+
+                    var json = JsonConvert.SerializeObject(dic);
+                    Utils.SaveSetting("eventsViews", json);
+
+                    await ContentControl.AddEventView(evmt.Id);
+                }
+                else
+                {
+                    var views = JsonConvert.DeserializeObject<Dictionary<int, DateTime>>(jsonViews);
+                    if (views.ContainsKey(evmt.Id))
                     {
-                        views[evmt.Id] =  DateTime.UtcNow;
+                        // TotalDays >= 1 measures elapsed time, not a calendar day, so views at 23:00
+                        // and 01:00 the next day count only once.
+                        if ((DateTime.UtcNow - views[evmt.Id]).TotalDays >= 1)
+                        {
+                            views[evmt.Id] =  DateTime.UtcNow;
+
+                            var json = JsonConvert.SerializeObject(views);
+                            Utils.SaveSetting("eventsViews", json);
+
+                            await ContentControl.AddEventView(evmt.Id);
+                        }
+                    }
+                    else
+                    {
+                        views.Add(evmt.Id, DateTime.UtcNow);
 
                         var json = JsonConvert.SerializeObject(views);
                         Utils.SaveSetting("eventsViews", json);
@@ -711,15 +725,11 @@ namespace MivaTec
                         await ContentControl.AddEventView(evmt.Id);
                     }
                 }
-                else
-                {
-                    views.Add(evmt.Id, DateTime.UtcNow);
-
-                    var json = JsonConvert.SerializeObject(views);
-                    Utils.SaveSetting("eventsViews", json);
-
-                    await ContentControl.AddEventView(evmt.Id);
-                }
+            }
+            catch (Exception)
+            {
+                // The view count is the server's alone: a report that cannot be sent is not the
+                // user's concern.
             }
         }
 

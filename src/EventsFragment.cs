@@ -161,17 +161,17 @@ namespace MivaTec
         }
 
         /// <summary>
-        /// Increases the offset before the request, and if the request fails the offset is not
-        /// rolled back.
+        /// Increases the offset only once the next page has come, so a failed request asks for the
+        /// same page again.
         /// </summary>
         async void HandleNextEvents()
         {
             try
             {
                 isLoading = true;
-                offset += AppParams.TAILLE_LISTE;
                 progressDialog.Show();
-                var moreEvents = await ContentControl.GetAllEvents(offset);
+                var moreEvents = await ContentControl.GetAllEvents(offset + AppParams.TAILLE_LISTE);
+                offset += AppParams.TAILLE_LISTE;
                 if (moreEvents.Count < AppParams.TAILLE_LISTE)
                 {
                     isTotalReached = true;

@@ -69,8 +69,9 @@ namespace MivaTec
 				}
 
 				// With no saved favourites, nothing is built and the flag is not reset, so
-				// fragments stays null and the next resume tries again.
-				if (favoris != null && favoris.Any ()) {
+				// fragments stays null and the next resume tries again. Once all are removed,
+				// the tabs are rebuilt empty.
+				if (favoris != null) {
 
 					fragments = new List<Fragment> ();
 					titles = new List<string> ();

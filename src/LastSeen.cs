@@ -52,10 +52,14 @@ namespace MivaTec
 		async void LoadContents(){
 
 			if (lastSeenIds != null) {
-				lastSeen = await ContentControl.GetContentsFromIds (lastSeenIds);
+				try {
+					lastSeen = await ContentControl.GetContentsFromIds (lastSeenIds);
 
-				var adapter = new ContentAdapter(Activity, lastSeen);
-				listView.Adapter = adapter;
+					var adapter = new ContentAdapter(Activity, lastSeen);
+					listView.Adapter = adapter;
+				} catch (Exception e) {
+					new AlertDialog.Builder (context).SetMessage (Utils.HandleExceptionMessage (e)).Show ();
+				}
 			} else {
 				noSeen.Visibility = ViewStates.Visible;
 			}

@@ -38,6 +38,8 @@ namespace MivaTec
         Activity context;
         RelativeLayout rootLayout;
         SplashPub splashPub;
+        // Picasso holds its targets weakly: the field keeps the background's target alive.
+        LoaderTarget target;
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -49,7 +51,7 @@ namespace MivaTec
             SetContentView(Resource.Layout.load);
 
             rootLayout = FindViewById<RelativeLayout>(Resource.Id.RootLayout);
-            var target = new LoaderTarget (rootLayout);
+            target = new LoaderTarget (rootLayout);
             Display d = WindowManager.DefaultDisplay;
             int screenWidth = d.Width;
             int screenHeight = d.Height;

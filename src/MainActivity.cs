@@ -298,7 +298,7 @@ namespace MivaTec
 					pos = 10;
 					appTitle.Text = "Ajout Contenu";
 					menuOther.Visibility = ViewStates.Gone;
-					menuSearch.Visibility = ViewStates.Gone;
+					menuSearch.Visibility = ViewStates.Visible;
 					menuAdd.Visibility = ViewStates.Gone;
 					menuLogout.Visibility = ViewStates.Gone;
 				} else if (prevFragment is LastSeen) {
@@ -776,11 +776,10 @@ namespace MivaTec
 			// The package lookup and server request run off the UI thread. The dialog must be
 			// created and shown through RunOnUiThread.
 			Task.Run (() => {
-				// Version names are compared as integers with the dots removed. For example,
-				// "1.2.3" becomes 123 and "1.3.0" becomes 130, so 123 < 130 triggers the update
-				// dialog.
-				var currentVersion = int.Parse(this.PackageManager.GetPackageInfo(PackageName, 0).VersionName.Replace(".", ""));
-				var appLastversion = int.Parse(UserControl.GetAppLastVersion().Result.Version.Replace(".", ""));
+				// Version names are compared part by part. For example, "1.9.1" is lower than
+				// "1.10", so the update dialog is shown.
+				var currentVersion = new Version(this.PackageManager.GetPackageInfo(PackageName, 0).VersionName);
+				var appLastversion = new Version(UserControl.GetAppLastVersion().Result.Version);
 				if(currentVersion < appLastversion){
 					RunOnUiThread(() =>{
 						// The dialog is built once and then reused.

@@ -117,11 +117,13 @@ namespace MivaTec
 			try {
 
 				isLoading = true;
-				offset += AppParams.TAILLE_LISTE;
 
 				progressDialog = ProgressDialog.Show (this,"","Chargement...",false);
 
-				notes.AddRange (await ContentControl.GetMarksFromContent (contenu.Id,offset));
+				var nextNotes = await ContentControl.GetMarksFromContent (contenu.Id,offset + AppParams.TAILLE_LISTE);
+				offset += AppParams.TAILLE_LISTE;
+				isTotalReached = nextNotes.Count < AppParams.TAILLE_LISTE;
+				notes.AddRange (nextNotes);
 				progressDialog.Dismiss ();
 				FillMarks (notes);
 

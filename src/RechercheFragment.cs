@@ -217,15 +217,17 @@ namespace MivaTec
 			this.spinnerCategory.Adapter = datasCats;
 
 			// A saved "SearchCategory" id preselects that category once and is then deleted. If no
-			// category has that id, First() throws.
+			// category has that id (or none could be read), nothing is preselected.
 			string previousSearch = Utils.GetSetting("SearchCategory");
 			if (!string.IsNullOrEmpty (previousSearch)) {
 				int idCategory = int.Parse (previousSearch);
 				// The lookup is by title, so two categories sharing a title resolve to the first
 				// one.
-				string catName = (from p in categories where p.Id == idCategory select p.Titre).First();
-				int catPosition = datasCats.GetPosition (catName);
-				spinnerCategory.SetSelection (catPosition);
+				string catName = (from p in categories where p.Id == idCategory select p.Titre).FirstOrDefault();
+				if (catName != null) {
+					int catPosition = datasCats.GetPosition (catName);
+					spinnerCategory.SetSelection (catPosition);
+				}
 				Utils.DeleteSetting ("SearchCategory");
 			}
 
@@ -240,6 +242,11 @@ namespace MivaTec
 		{
 			string selected = (string)spinnerCategory.SelectedItem;
 			List<string> subsCategories = new List<string> ();
+			// The sub-levels of the category chosen before are dropped; only a category with
+			// sub-categories gets them again below.
+			spinnerSubCategory.Adapter = null;
+			spinnerSubCategory2.Adapter = null;
+			spinnerSubCategory2.Visibility = ViewStates.Gone;
 
             if (selected != "Tous les contenus")
             {
@@ -268,9 +275,12 @@ namespace MivaTec
                     if (!string.IsNullOrEmpty(previousSearchSub))
                     {
                         int idCategory = int.Parse(previousSearchSub);
-                        string catName = (from p in categories where p.Id == idCategory select p.Titre).First();
-                        int catPosition = datasCats.GetPosition(catName);
-                        spinnerSubCategory.SetSelection(catPosition);
+                        string catName = (from p in categories where p.Id == idCategory select p.Titre).FirstOrDefault();
+                        if (catName != null)
+                        {
+                            int catPosition = datasCats.GetPosition(catName);
+                            spinnerSubCategory.SetSelection(catPosition);
+                        }
                         Utils.DeleteSetting("SearchSubCategory");
                     }
 
@@ -335,7 +345,8 @@ namespace MivaTec
         private void OnSearchClick(object sender, EventArgs e)
         {
 			string word = searchText.Text;
-            string quartier = (string)spinnerQuartier.SelectedItem;
+            // A spinner not filled yet (its list still loading) reads as "all".
+            string quartier = (string)spinnerQuartier.SelectedItem ?? "Tous les quartiers";
             string prix = (string)spinnerPrice.SelectedItem;
             if (IsSearchEligible())
             {
@@ -389,14 +400,14 @@ namespace MivaTec
         private bool IsSearchEligible()
         {
             string word = searchText.Text;
-            string cat = (string)spinnerCategory.SelectedItem;
+            string cat = (string)spinnerCategory.SelectedItem ?? "Tous les contenus";
             string subCat = (string)spinnerSubCategory.SelectedItem ?? "Toutes les sous-catégories";
             string subCat2 = (string)spinnerSubCategory2.SelectedItem ?? "Toutes les sous-catégories";
-            string quartier = (string)spinnerQuartier.SelectedItem;
+            string quartier = (string)spinnerQuartier.SelectedItem ?? "Tous les quartiers";
             string prix = (string)spinnerPrice.SelectedItem;
             if (!string.IsNullOrEmpty(word) && cat != "Tous les contenus")
             {
-                // A sub-category spinner without an adapter gives null, read above as "all".
+                // A spinner without an adapter gives null, read above as "all".
                 if (quartier != "Tous les quartiers" || subCat != "Toutes les sous-catégories" || subCat2 != "Toutes les sous-catégories")
                 {
                     return true;
@@ -420,7 +431,7 @@ namespace MivaTec
             string subCat2 = (string)spinnerSubCategory2.SelectedItem;
             List<int> cfinals = new List<int>{ };
             int catId = 0;
-            // Null means the spinner never got an adapter, and it is treated the same as "all
+            // Null means the spinner has no adapter, and it is treated the same as "all
             // sub-categories".
             if (string.IsNullOrEmpty(subCat) || subCat == "Toutes les sous-catégories")
             {
@@ -487,6 +498,8 @@ namespace MivaTec
 			catch(Exception e)
 			{
 				string message = Utils.HandleExceptionMessage(e);
+				// The results of an earlier search are not this one's.
+				contenus = null;
 				this.Activity.RunOnUiThread(() =>
                     {
                         progressDialog.Dismiss();
@@ -501,7 +514,7 @@ namespace MivaTec
 		{
 			optionsParts.Visibility = ViewStates.Gone;
 			optionsButton.Visibility = ViewStates.Visible;
-			// A null result from a failed first search is shown the same way as an empty result.
+			// A null result from a failed search is shown the same way as an empty result.
 			if (contenus == null || !contenus.Any ()) {
                 emptyMessage.Text = "Aucun contenu ne correspond à ta recherche";
                 emptyMessage.Visibility = ViewStates.Visible;

@@ -17,12 +17,13 @@ namespace MivaTec
 {
     /// <summary>
     /// Full-screen sponsored image that advances to MainActivity four seconds after the image has
-    /// loaded. If the image never loads, nothing moves the screen on.
+    /// loaded, or after it failed to load.
     /// </summary>
     [Activity(Theme="@android:style/Theme.NoTitleBar", ScreenOrientation=global::Android.Content.PM.ScreenOrientation.Portrait)]			
 	public class SplashPubActivity : Activity
 	{
 		private SplashPub splashPub;
+		private LoaderTarget loaderTarget;
 
 		protected override void OnCreate (Bundle savedInstanceState)
 		{
@@ -34,9 +35,9 @@ namespace MivaTec
 			splashPub = JsonConvert.DeserializeObject<SplashPub> (spubJson);
 			var layout = FindViewById<RelativeLayout> (Resource.Id.PubLayout);
 			layout.Click+=OnPubClick;
-			// Picasso holds its targets weakly, so this target is only kept alive as long as
-			// something else references it.
-			LoaderTarget loaderTarget = new LoaderTarget (layout, WhenLoaded);
+			// Picasso holds its targets weakly, so the field keeps this target alive until the
+			// image has come.
+			loaderTarget = new LoaderTarget (layout, WhenLoaded);
 			Display display = WindowManager.DefaultDisplay;
 
 			// load the image from the url
@@ -59,11 +60,11 @@ namespace MivaTec
 			}
 
 			/// <summary>
-			/// Failures are ignored, which means WhenLoaded is never called and the screen stays
-			/// here.
+			/// Without its image, the ad still moves on to the app.
 			/// </summary>
 			public void OnBitmapFailed (Android.Graphics.Drawables.Drawable p0)
 			{
+				whenLoaded ();
 			}
 
 			public void OnBitmapLoaded (Android.Graphics.Bitmap p0, Picasso.LoadedFrom p1)

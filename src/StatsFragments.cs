@@ -101,8 +101,8 @@ namespace MivaTec
 					pointsDialog.SetContentView (Resource.Layout.PointsAlert);
 					pointsDialog.Window.SetBackgroundDrawable (new ColorDrawable (Color.White));
 					pointsLayout = pointsDialog.FindViewById<LinearLayout> (Resource.Id.pointslayout);
-					// If GetPoints throws, pointsDialog is already set but has no rows, and later
-					// taps show it empty without retrying.
+					// If GetPoints throws, the catch drops the dialog, so the next tap fetches the
+					// points again.
 					var points = await ContentControl.GetPoints ();
 					foreach (var point in points) {
 						// An unknown type maps to an empty label, so the row reads " : N points",
@@ -119,6 +119,7 @@ namespace MivaTec
 
 				pointsDialog.Show ();
 			} catch (Exception ex) {
+				pointsDialog = null;
 				string message = Utils.HandleExceptionMessage (ex);
 				progressDialog.Dismiss ();
 				new AlertDialog.Builder (context).SetMessage (message).Show ();

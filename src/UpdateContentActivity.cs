@@ -163,6 +163,7 @@ namespace MivaTec
 			this.photoImage = this.FindViewById<ImageView> (Resource.Id.photoImage);
 
 			this.deleteButton = this.FindViewById<ImageView> (Resource.Id.imageDeleter);
+			this.deleteButton.Click += OnDeletePhotoClick;
 
 			// Button of part validation
 			this.updateButton = this.FindViewById<Button> (Resource.Id.updateButton);
@@ -265,6 +266,15 @@ namespace MivaTec
 				prendrePhotoGallerie.Click += OnPrendrePhotoGallerieClick;
 			}
 			dialog.Show ();
+		}
+
+		private void OnDeletePhotoClick(object sender, EventArgs e)
+		{
+			photoImage.SetImageURI (null);
+			photoImage.Visibility = ViewStates.Gone;
+			photoBitmap = null;
+			deleteButton.Visibility = ViewStates.Gone;
+			editPhoto.Text = string.Empty;
 		}
 
 		// From phone gallery

@@ -152,10 +152,8 @@ namespace MivaTec
 
         public static bool SaveRegistrationInfos(string device, string registration)
         {
-            // Not awaited, and the result is always true; any failure in UserData is not reflected
-            // here.
-            UserData.SaveRegistrationInfos(device, registration);
-            return true;
+            // Blocks until the server answered, so a failure reaches the caller as an exception.
+            return UserData.SaveRegistrationInfos(device, registration).Result;
         }
     }
 }

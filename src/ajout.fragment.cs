@@ -161,6 +161,7 @@ namespace MivaTec
                 }
                 else
                 {
+                    addPart.Visibility = ViewStates.Gone;
                     resultText.Text = "Tu dois être connecté pour proposer un établissement";
                     resultPart.Visibility = ViewStates.Visible;
                 }
@@ -365,6 +366,11 @@ namespace MivaTec
 		{
 			var selected = (string)spinnerCategories.SelectedItem;
 			var spinnerSubItems = new List<string>();
+			// The sub-levels of the category chosen before are dropped; only a category with
+			// sub-categories gets them again below.
+			spinnerSubCategories.Adapter = null;
+			spinnerSubCategories2.Adapter = null;
+			spinnerSubCategories2.Visibility = ViewStates.Gone;
 
 			// The placeholder is matched by its text, so it must stay identical to the first item
 			// added in FillCategories. The same holds for "sous-catégorie" and "quartier".
@@ -556,7 +562,8 @@ namespace MivaTec
 					contenu.Gps = newGpsValue;
 				}
                 // The photo bitmap is read when the background task runs, not when the button is
-                // clicked.
+                // clicked. The button is disabled at once, so a second tap cannot send it again.
+                addButton.Enabled = false;
                 AddResult(contenu);   
 			}
 			else

@@ -33,9 +33,15 @@ namespace MivaTec
 
         public BaseActivity()
         {
-            // Registered in the constructor, so each new instance adds one more handler to the
-            // process-wide event.
+            // Registered in the constructor and removed in OnDestroy, so only living instances
+            // stay on the process-wide event.
             System.AppDomain.CurrentDomain.UnhandledException += HandleExceptions;
+        }
+
+        protected override void OnDestroy()
+        {
+            System.AppDomain.CurrentDomain.UnhandledException -= HandleExceptions;
+            base.OnDestroy();
         }
 
         void HandleExceptions(object sender, UnhandledExceptionEventArgs e)
@@ -43,9 +49,13 @@ namespace MivaTec
             // let's try to show it to the user
             var message = Utils.HandleAndroidException(sender, e);
 
-            var alert = new AlertDialog.Builder(this);
-            alert.SetMessage(message);
-            alert.Show();
+            // The exception may come from any thread; the dialog is shown on the UI thread.
+            RunOnUiThread(() =>
+            {
+                var alert = new AlertDialog.Builder(this);
+                alert.SetMessage(message);
+                alert.Show();
+            });
         }
 
         /// <summary>
@@ -71,8 +81,12 @@ namespace MivaTec
 
                 if (t.IsFaulted)
                 {
-                    // On failure the dialog is not dismissed here, so exceptionHandling must close
-                    // it. t.Exception is an AggregateException wrapping the real error.
+                    // The dialog is closed before exceptionHandling runs. t.Exception is an
+                    // AggregateException wrapping the real error.
+                    if (withPDialog)
+                    {
+                        progressDialog.Dismiss();
+                    }
                     exceptionHandling(t.Exception);
                 }
                 else

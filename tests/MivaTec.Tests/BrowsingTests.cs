@@ -202,6 +202,7 @@ namespace MivaTec.Tests
 		[Fact]
 		public void SearchNeedsPrecisionThenListsMatchesOrSaysNone ()
 		{
+			server.Data.Categories.Add (new Category { Id = 7, Titre = "Artisanat" });
 			using (var d = Home ()) {
 				Drawer (d, 8, "searchText");
 				d.Run ("tap btnOptions");
@@ -212,7 +213,10 @@ namespace MivaTec.Tests
 				// A keyword with the category alone is refused; with a quartier it searches.
 				d.Run ("back", "type searchText cuisine", "pick spinnerCategory \"Restauration\"", "tap btnSearch");
 				d.Expect ("Ta recherche n'est pas assez précise");
-				d.Run ("back", "pick spinnerQuartier \"Bè\"", "tap btnSearch");
+				// A category without sub-categories leaves none of the one chosen before.
+				d.Run ("back", "pick spinnerSubCategory \"Restaurants\"", "pick spinnerCategory \"Artisanat\"", "tap btnSearch");
+				Assert.DoesNotContain ("#spinnerSubCategory", d.Expect ("Ta recherche n'est pas assez précise"));
+				d.Run ("back", "pick spinnerCategory \"Restauration\"", "pick spinnerQuartier \"Bè\"", "tap btnSearch");
 				Assert.Equal (new [] { "Chez Tante Ablavi" }, Titles (d.Expect ("Chez Tante Ablavi")));
 				d.Run ("tap btnOptions", "pick spinnerQuartier \"Agoè\"", "tap btnSearch");
 				d.Expect ("Aucun contenu ne correspond à ta recherche");
@@ -226,6 +230,7 @@ namespace MivaTec.Tests
 		[Fact]
 		public void PlaceDetailsShowAllAndTheMenuActs ()
 		{
+			server.Data.Places.First (p => p.Id == 2).Photos [0].Url = "http://www.api-server.example/photos/absente.jpg";
 			using (var d = Home ()) {
 				d.Run ("item listview 0");
 				var s = d.Expect ("Comme à la maison.");
@@ -260,6 +265,11 @@ namespace MivaTec.Tests
 				// Le Patio averages 4 stars (3.5); its latest review gives 3.
 				d.Run ("back", "item listview 2");
 				Assert.Contains ("#detailsNote [listeq]", d.Expect ("#detailsLNote [listetr]"));
+				// Its second photo cannot be had: tapping its empty thumbnail opens nothing.
+				d.Phone.Ui.Call (() => ((Android.Views.ViewGroup)d.Phone.Top.FindViewById (Resource.Id.galleryLayout)).GetChildAt (1).PerformClick ());
+				s = d.Run ("screen");
+				Assert.DoesNotContain ("CRASH", s);
+				Assert.DoesNotContain ("#picture_full_size", s);
 			}
 		}
 
@@ -284,6 +294,9 @@ namespace MivaTec.Tests
 				d.Run ("item listview 1");
 				Assert.DoesNotContain ("#editMessage", d.Expect ("Aucun évènement"));
 				Eventually (() => server.Data.PlaceOf (6).Views == 2);
+				// Offline, the view that cannot be sent is not a crash.
+				d.Run ("back", "offline", "item listview 0");
+				Assert.DoesNotContain ("CRASH", d.Expect ("Problème de connexion internet") + d.Run ("wait 1000", "screen"));
 			}
 		}
 
@@ -314,6 +327,10 @@ namespace MivaTec.Tests
 				s = d.Expect ("Favoris");
 				Assert.Contains ("#tabs [Beauté & Bien-être]\n", s);
 				Assert.Equal (new [] { "Zen Spa Lomé" }, Titles (s));
+				d.Run ("item listview 0", "wait 500", "tap menuButton", "menu \"Supprimer des favoris\"", "back");
+				s = d.Expect ("Favoris");
+				Assert.DoesNotContain ("#tabs [", s);
+				Assert.Empty (Titles (s));
 			}
 		}
 
@@ -340,6 +357,8 @@ namespace MivaTec.Tests
 				d.Run ("back");
 				var kept = JsonConvert.DeserializeObject<Dictionary<int, DateTime>> (Utils.GetSetting ("lastSeen")).Keys;
 				Assert.Equal (new [] { 1, 2, 3, 4, 5, 6, 8, 9, 11, 12 }, kept.OrderBy (k => k));
+				d.Run ("offline");
+				Assert.DoesNotContain ("CRASH", Drawer (d, 12, "Problème de connexion internet"));
 			}
 		}
 

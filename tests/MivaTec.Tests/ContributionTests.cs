@@ -131,6 +131,7 @@ namespace MivaTec.Tests
 		[Fact]
 		public void FormChecksEachFieldAndSpinnersFollowTheCategory ()
 		{
+			server.Data.Categories.Add (new ApiServer.Category { Id = 7, Titre = "Artisanat" });
 			using (var d = Home ()) {
 				OpenForm (d);
 				int places = server.Data.Places.Count;
@@ -151,6 +152,10 @@ namespace MivaTec.Tests
 				screen = Send ();
 				Assert.DoesNotContain ("#spinner_add_souscategorie2", screen);
 				Assert.Contains ("Le prix est obligatoire !", screen);
+				// a top category without sub-categories keeps none of the one chosen before
+				d.Run ("pick spinner_categorie \"Artisanat\"");
+				Assert.Contains ("Tu dois choisir une catégorie !", Send ());
+				d.Run ("pick spinner_categorie \"Restauration\"", "pick spinner_souscategorie \"Maquis & Bars\"");
 				d.Run ("pick price_add_spinner \"Prix moyen\"");
 				Assert.Contains ("Le quartier est obligatoire !", Send ());
 				d.Run ("pick spinner_quartier \"Bè\"");

@@ -64,22 +64,31 @@ namespace MivaTec.Tests
 			var now = DateTime.Now.Date.AddHours (20);
 			data.Events = Enumerable.Range (1, 24).Select (i => Ev (i, now.AddDays (i))).ToList ();
 			data.Events [0].Description = "Soixante musiciens de Lomé et d'Accra jouent sur la plage toute la nuit.";
+			data.Events [1].Description = null;
 			data.Events.Add (Ev (25, now.AddDays (-3)));
 			using (var d = Home ()) {
 				var s = Settled (d, "\"Concert 1\"", "tap menuButton", "item left_drawer 9");
 				Assert.Contains ("#tv_state \"Le " + now.AddDays (1).ToString ("dd/MM/yyyy", fr) + " à 20:00\"", s);
 				Assert.Contains ("#tv_age \"Soixante musiciens de Lomé et d'Accra jouent sur l...\"", s);
+				Assert.Contains ("#tv_comment \"Concert 2\"", s);
+				Assert.DoesNotContain ("CRASH", s);
 				Assert.DoesNotContain ("Concert 21", s);
+				// A next page that fails is asked for again, not skipped.
+				Settled (d, "Problème de connexion internet", "offline", "scroll lv_events");
+				d.Run ("back", "online");
 				Settled (d, "lv_events", "scroll lv_events");
 				s = Settled (d, "Concert 24", "scroll lv_events");
+				Assert.Contains ("\"Concert 20\"", s);
 				Assert.Contains ("#tv_comment \"Concert 24\" {#183152}", s);
 				Assert.Contains ("{bg #F5F5F5}", s);
 				Assert.Contains ("#tv_comment \"Concert 25\" {#888888}", s);
 				s = Settled (d, "\"Concert 1\"", "refresh swipe_events");
 				Assert.DoesNotContain ("Concert 21", s);
-				s = d.Run ("item lv_events 1", "screen");
+				// Offline, the view that cannot be sent is not a crash.
+				s = d.Run ("offline", "item lv_events 1", "wait 1000", "screen");
 				Assert.StartsWith ("EventDetails", s);
 				Assert.Contains ("#title \"Concert 2\"", s);
+				Assert.DoesNotContain ("CRASH", s);
 			}
 		}
 
@@ -152,6 +161,12 @@ namespace MivaTec.Tests
 				Assert.Contains ("#carteTxt \"Carte\" {#888888}", s);
 				Assert.Contains ("#adresse \"Place de l'Indépendance\"", s);
 				Assert.StartsWith ("EventDetails", d.Run ("tap imageMap", "screen"));
+				// Offline, the event cannot be read: its buttons do nothing.
+				d.Phone.Push (push);
+				Settled (d, "Problème de connexion internet", "back", "offline", "notification 1");
+				s = d.Run ("back", "tap imageSite", "tap menuButton", "menu \"Partager\"", "screen");
+				Assert.StartsWith ("EventDetails", s);
+				Assert.DoesNotContain ("CRASH", s);
 			}
 		}
 
@@ -165,6 +180,10 @@ namespace MivaTec.Tests
 				Assert.Contains ("VIEW http://www.festival-saveurs.example", d.Run ("tap PubLayout", "screen"));
 				Assert.StartsWith ("MainActivity", d.Expect ("Les + récents", 20));
 			}
+			// An ad whose image cannot be had still leads to the app.
+			data.SplashPub.Image = "http://www.api-server.example/pubs/absente.jpg";
+			using (var d = Device.Started ())
+				Assert.StartsWith ("MainActivity", d.Expect ("Les + récents", 20));
 		}
 
 		[Fact]

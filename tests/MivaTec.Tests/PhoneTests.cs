@@ -24,10 +24,23 @@ namespace MivaTec.Tests
 		/// <summary>Opens a drawer row; the dialogs that say the phone is offline are closed before and after.</summary>
 		static string Open (Device d, int row, string title)
 		{
-			Dismiss (d);
-			d.Run ("tap menuButton", "item left_drawer " + row);
+			TapDrawer (d, row);
 			d.Expect ("textview_title \"" + title + "\"");
 			return Dismiss (d);
+		}
+
+		/// <summary>Taps drawer row N once the dialogs are closed; when one comes late, between the
+		/// taps, it is closed and the taps are made again.</summary>
+		static void TapDrawer (Device d, int row)
+		{
+			for (int i = 0; ; i++) {
+				Dismiss (d);
+				try {
+					d.Run ("tap menuButton", "item left_drawer " + row);
+					return;
+				} catch (ArgumentException) when (i < 5) {
+				}
+			}
 		}
 
 		/// <summary>Closes the dialogs that the screen's loads bring as they fail in the background,
@@ -136,6 +149,25 @@ namespace MivaTec.Tests
 				d.Expect ("Le mot de passe soit comprendre au moins 8 cacractères");
 				d.Run ("back", "type login_view_new_pwd 12345678", "type login_view_new_pwd2 12345679", "tap login_view_creation_button");
 				d.Expect ("Les 2 mots de passe ne correspondent pas");
+				// Offline, a right form gets the connection message, and the button works again.
+				d.Run ("back", "type login_view_new_pwd 12345678", "type login_view_new_pwd2 12345678", "tap login_view_creation_button");
+				Assert.DoesNotContain ("CRASH", d.Expect ("Problème de connexion internet"));
+				d.Run ("back", "tap login_view_active_connection", "type login_view_login ama", "type login_view_pwd 12345678", "tap login_view_login_button");
+				Assert.DoesNotContain ("CRASH", d.Expect ("Problème de connexion internet"));
+				Assert.Contains ("Button #login_view_login_button \"Connexion\"\n", d.Run ("back", "screen"));
+			}
+		}
+
+		[Fact]
+		public void SearchOpensWithoutTheCategoriesWhenTheyCannotBeRead ()
+		{
+			using (var d = MainOffline ()) {
+				// The category of the screen the search was asked from, the category list unread.
+				Utils.SaveSetting ("SearchCategory", "2");
+				TapDrawer (d, 8);
+				Assert.DoesNotContain ("CRASH", d.Expect ("impossible de récupérer la liste des catégories") + d.Run ("wait 1000", "screen"));
+				Dismiss (d);
+				Assert.Contains ("#spinnerCategory \"Tous les contenus\"", d.Run ("tap btnOptions", "screen"));
 			}
 		}
 
@@ -153,14 +185,11 @@ namespace MivaTec.Tests
 		public void OutsideLinksOpenTheBrowserOrMail ()
 		{
 			using (var d = MainOffline ()) {
-				Dismiss (d);
-				d.Run ("tap menuButton", "item left_drawer 15");
+				TapDrawer (d, 15);
 				Assert.Contains ("outside the app: chooser \"Open with\": android.intent.action.VIEW http://citydirectory.example/conditions-utilisation", d.Phone.Screen ());
-				Dismiss (d);
-				d.Run ("tap menuButton", "item left_drawer 16");
+				TapDrawer (d, 16);
 				Assert.Contains ("android.intent.action.SEND type=message/rfc822 EMAIL=contact@citydirectory.example", d.Phone.Screen ());
-				Dismiss (d);
-				d.Run ("tap menuButton", "item left_drawer 17");
+				TapDrawer (d, 17);
 				Assert.Contains ("outside the app: android.intent.action.VIEW https://play.google.com/store/apps/details?id=com.mivatec.app", d.Phone.Screen ());
 			}
 		}
