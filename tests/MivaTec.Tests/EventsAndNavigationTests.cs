@@ -110,6 +110,8 @@ namespace MivaTec.Tests
 		public void EventDetailsShowsTheEventAndItsActions ()
 		{
 			data.Events.RemoveAll (e => e.Id != 1);
+			// The seed's event is on 19 December 2026: the server lists it as upcoming whatever the day.
+			data.Now = new DateTime (2026, 12, 13, 12, 0, 0);
 			var yesterday = JsonConvert.SerializeObject (new Dictionary<int, DateTime> { { 1, DateTime.UtcNow.AddHours (-25) } });
 			using (var d = Home ("eventsViews", yesterday)) {
 				Settled (d, "Soirée Jazz", "tap menuButton", "item left_drawer 9");

@@ -73,24 +73,23 @@ namespace MivaTec.Tests
 		[Fact]
 		public void PlaceIsOpenOnlyInItsHoursOfToday ()
 		{
-			var now = DateTime.Now;
-			var today = now.DayOfWeek;
+			// Hours of a whole day, so that no window crosses midnight whenever the test runs.
+			var utc = DateTime.UtcNow;
 			var place = new Contenu ();
 			Assert.Null (place.IsOpen);
-			place.Horaires = new List<Horaire> { new Horaire (now.AddMinutes (-1).ToUniversalTime (), now.AddHours (1).ToUniversalTime (), new List<string> { today.ToString () }) };
+			place.Horaires = new List<Horaire> { new Horaire (utc.Date, utc.Date.AddDays (1).AddSeconds (-1), new List<string> { utc.DayOfWeek.ToString () }) };
 			Assert.True (place.IsOpen);
-			place.Horaires = new List<Horaire> { new Horaire (now.AddMinutes (-1).ToUniversalTime (), now.AddHours (1).ToUniversalTime (), new List<string> { now.AddDays (1).DayOfWeek.ToString () }) };
+			place.Horaires = new List<Horaire> { new Horaire (utc.Date, utc.Date.AddDays (1).AddSeconds (-1), new List<string> { utc.AddDays (1).DayOfWeek.ToString () }) };
 			Assert.False (place.IsOpen);
 
 			// Lomé's hours are UTC: a phone set to a zone where the day is already another one still
 			// reads them on Lomé's day.
-			var utc = DateTime.UtcNow;
 			var zone = Environment.GetEnvironmentVariable ("TZ");
 			Environment.SetEnvironmentVariable ("TZ", utc.Hour < 12 ? "Etc/GMT+12" : "Pacific/Kiritimati");
 			TimeZoneInfo.ClearCachedData ();
 			try {
 				Assert.NotEqual (utc.DayOfWeek, DateTime.Now.DayOfWeek);
-				place.Horaires = new List<Horaire> { new Horaire (utc.AddMinutes (-1), utc.AddMinutes (2), new List<string> { utc.DayOfWeek.ToString () }) };
+				place.Horaires = new List<Horaire> { new Horaire (utc.Date, utc.Date.AddDays (1).AddSeconds (-1), new List<string> { utc.DayOfWeek.ToString () }) };
 				Assert.True (place.IsOpen);
 			} finally {
 				Environment.SetEnvironmentVariable ("TZ", zone);
