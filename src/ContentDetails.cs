@@ -373,16 +373,8 @@ namespace MivaTec
                     string end = t.End.Hours.ToString();
 
                     string startMinute = t.Start.Minutes.ToString("00");
-                    if(t.Start.Minutes == 0)
-                    {
-                        startMinute = "00";
-                    }
 
                     string endMinute = t.End.Minutes.ToString("00");
-                    if(t.End.Minutes == 0)
-                    {
-                        endMinute = "00";
-                    }
 
                     horairesFini += " " + start + "h" + startMinute + " à " + end + "h" + endMinute + " -";
                 });
